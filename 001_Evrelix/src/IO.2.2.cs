@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Xml;
-using Evrelix.Conversion;
 
 namespace Evrelix
 {

@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using Evrelix.Conversion;
-using Evrelix.Security;
-using Evrelix.Security.Encryption;
-using Evrelix.Security.Hashes;
 using System.Linq;
 namespace Evrelix
 {
