@@ -302,11 +302,11 @@ namespace Evrelix
 
                 foreach (string s in ss)
                 {
-                    string[] sVals = s.Split('=');
+                    string[] sVals = s.Split(new char[] { '=' }, 2);
 
                     if (sVals.Length == 2 && !string.IsNullOrEmpty(sVals[0]) && !string.IsNullOrEmpty(sVals[1]))
                     {
-                        this.Add(sVals[0], sVals[1]);
+                        _attributes[sVals[0]] = sVals[1];
                     }
                 }
 
@@ -768,7 +768,7 @@ namespace Evrelix
                     throw new ArgumentException("metadata is null or empty.");
                 }
 
-                base.Add(ns, metadata);
+                base.Add(ns, HttpUtility.UrlEncode(metadata));
             }
 
             /// <summary>
@@ -872,7 +872,7 @@ namespace Evrelix
                 string elementName,
                 string attributeName)
             {
-                Serialize();
+                base.Serialize(writer, parentName, elementName, attributeName);
             }
         }
 
@@ -1044,7 +1044,7 @@ namespace Evrelix
                 string elementName,
                 string attributeName)
             {
-                Serialize();
+                base.Serialize(writer, parentName, elementName, attributeName);
             }
         }
     }

@@ -129,17 +129,14 @@ namespace Evrelix
 								case "Properties":
 									// Was having issues with certain (odd) XML fragments
 									int height = 0;
-									int length = 0;
+									long length = 0;
 									int width = 0;
 									// TryParse leaves 0 for a missing or non-numeric attribute, so
 									// bad values never throw; the locals keep the fields untouched
 									// until every parse is done.
 									int.TryParse(xr.GetAttribute("height"), out height);
 									int.TryParse(xr.GetAttribute("width"), out width);
-									// The parsed int is widened into the long _length, so a saved
-									// length above Int32.MaxValue fails TryParse and reads back as
-									// 0.
-									int.TryParse(xr.GetAttribute("length"), out length);
+									long.TryParse(xr.GetAttribute("length"), out length);
 									_height = height;
 									_width = width;
 									_length = length;

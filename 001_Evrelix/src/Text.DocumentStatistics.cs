@@ -1186,9 +1186,9 @@ namespace Evrelix
                              */
                             if (reader.Name == "Consonant")
                             {
-                                // ReadInnerXml moves the reader past the element, and then the
+                                // ReadString leaves the reader on the end tag, and then the
                                 // loop continues at the next node.
-                                this.Consonants[consonantCount] = reader.ReadInnerXml().Trim();
+                                this.Consonants[consonantCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.Consonants[consonantCount] = this.Consonants[consonantCount].ToLowerInvariant(); }
                                 ++consonantCount;
                             }
@@ -1198,21 +1198,21 @@ namespace Evrelix
                              */
                             if (reader.Name == "IgnoreAny")
                             {
-                                this.IgnoreAny[ignoreAnyCount] = reader.ReadInnerXml().Trim();
+                                this.IgnoreAny[ignoreAnyCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.IgnoreAny[ignoreAnyCount] = this.IgnoreAny[ignoreAnyCount].ToLowerInvariant(); }
                                 ++ignoreAnyCount;
                             }
 
                             if (reader.Name == "IgnorePrefix")
                             {
-                                this.IgnorePrefix[ignorePrefixCount] = reader.ReadInnerXml().Trim();
+                                this.IgnorePrefix[ignorePrefixCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.IgnorePrefix[ignorePrefixCount] = this.IgnorePrefix[ignorePrefixCount].ToLowerInvariant(); }
                                 ++ignorePrefixCount;
                             }
 
                             if (reader.Name == "IgnoreSuffix")
                             {
-                                this.IgnoreSuffix[ignoreSuffixCount] = reader.ReadInnerXml().Trim();
+                                this.IgnoreSuffix[ignoreSuffixCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.IgnoreSuffix[ignoreSuffixCount] = this.IgnoreSuffix[ignoreSuffixCount].ToLowerInvariant(); }
                                 ++ignoreSuffixCount;
                             }
@@ -1237,7 +1237,7 @@ namespace Evrelix
                              */
                             if (reader.Name == "Terminator")
                             {
-                                this.Terminators[terminatorsCount] = reader.ReadInnerXml().Trim();
+                                this.Terminators[terminatorsCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.Terminators[terminatorsCount] = this.Terminators[terminatorsCount].ToLowerInvariant(); }
                                 ++terminatorsCount;
                             }
@@ -1247,7 +1247,7 @@ namespace Evrelix
                              */
                             if (reader.Name == "Vowel")
                             {
-                                this.Vowels[vowelsCount] = reader.ReadInnerXml().Trim();
+                                this.Vowels[vowelsCount] = reader.ReadString().Trim();
                                 if (_ignoreCase) { this.Vowels[vowelsCount] = this.Vowels[vowelsCount].ToLowerInvariant(); }
                                 ++vowelsCount;
                             }

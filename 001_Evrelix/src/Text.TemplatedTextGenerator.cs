@@ -117,8 +117,14 @@ namespace Evrelix
                     // named in the file.
                     reader.XmlResolver = null;
 
-                    while (reader.Read())
+                    // ReadInnerXml leaves the reader on the node after the element, which the
+                    // loop must then look at before reading on.
+                    bool readAhead = false;
+
+                    while (readAhead || reader.Read())
                     {
+                        readAhead = false;
+
                         if (reader.Name == "Creator")
                         {
                             _creator = reader.ReadString();
@@ -147,6 +153,8 @@ namespace Evrelix
                             // ReadInnerXml keeps any markup inside Rights, while the other text
                             // fields are read as plain strings.
                             _rights = reader.ReadInnerXml().Trim();
+                            readAhead = true;
+                            continue;
                         }
 
                         if (reader.Name == "Substitution")
@@ -223,6 +231,7 @@ namespace Evrelix
                             }
 
                             string text = reader.ReadInnerXml().Trim();
+                            readAhead = true;
                             int scanSub;
 
                             for (scanSub = 0; scanSub < this._substitutions.Count; ++scanSub)

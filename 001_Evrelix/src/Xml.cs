@@ -46,7 +46,7 @@ namespace Evrelix {
 			// Only callers passing the same string instance wait on each other here.
 			lock(outputFile) {
 				try {
-					if(!Directory.Exists(Path.GetDirectoryName(outputFile))) {
+					if(Path.GetDirectoryName(outputFile) != string.Empty && !Directory.Exists(Path.GetDirectoryName(outputFile))) {
 						Directory.CreateDirectory(Path.GetDirectoryName(outputFile));
 					}
 					// Delete does not throw when the file is absent, so this runs on both
@@ -101,7 +101,7 @@ namespace Evrelix {
 				XmlWriterSettings outSettings = null;
 				XmlWriter outWriter = null;
 				try {
-					if(!Directory.Exists(Path.GetDirectoryName(outputFile))) {
+					if(Path.GetDirectoryName(outputFile) != string.Empty && !Directory.Exists(Path.GetDirectoryName(outputFile))) {
 						Directory.CreateDirectory(Path.GetDirectoryName(outputFile));
 					}
 					File.Delete(outputFile);
