@@ -582,9 +582,9 @@ namespace Evrelix
 
             // initial checks
 
-            if (shredOption == ShredOption.NotSpecified)
+            if (shredOption == ShredOption.NoShred)
             {
-                // NotSpecified leaves the file in place and still reports success.
+                // NoShred leaves the file in place and still reports success.
                 return true;
             }
 
@@ -735,9 +735,9 @@ namespace Evrelix
                 {
                     for (int j = filename.Length - 1; j >= 0; j--)
                     {
-                        // Scanning right to left stops at the last backslash and keeps the folder
+                        // Scanning right to left stops at the last separator and keeps the folder
                         // prefix, so only the file name is rewritten.
-                        if (filename[j] == '\\')
+                        if (filename[j] == '\\' || filename[j] == '/')
                         {
                             suffix.Insert(0, filename.Substring(0, j + 1));
                             break;
@@ -815,9 +815,9 @@ namespace Evrelix
 
             // initial checks
 
-            if (shredOption == ShredOption.NotSpecified)
+            if (shredOption == ShredOption.NoShred)
             {
-                // NotSpecified leaves the folder in place and still reports success.
+                // NoShred leaves the folder in place and still reports success.
                 return true;
             }
 
@@ -854,7 +854,7 @@ namespace Evrelix
                     // a backslash keeps its full name each pass.
                     for (int j = folder.Length - 1; j >= 0; j--)
                     {
-                        if (folder[j] == '\\')
+                        if (folder[j] == '\\' || folder[j] == '/')
                         {
                             suffix.Insert(0, folder.Substring(0, j + 1));
                             break;

@@ -121,6 +121,7 @@ namespace Evrelix
                     // flush it would see truncated content.
                     deltaWriter.Flush();
                     exceptionWriter.Flush();
+                    _isBusy = false;
                 }
             }
 
@@ -320,7 +321,6 @@ namespace Evrelix
                     int totalOpsCount = _copyFilesCount + _createFoldersCount + _deleteFilesCount + _deleteFoldersCount;
                     int opsCount = 0;
 
-                    _deletedFilesCount = _deleteFilesCount;
 
                     // Nodes are read in document order and matched by element name alone. The src,
                     // dest and path attributes come from the matched element.
@@ -410,7 +410,7 @@ namespace Evrelix
                                     }
                                 }
 
-                                _deleteFilesCount++;
+                                _deletedFilesCount++;
                                 opsCount++;
                             }
                             catch (Exception ex)
@@ -522,20 +522,20 @@ namespace Evrelix
                 [MethodImpl(MethodImplOptions.Synchronized)]
                 add
                 {
-                    h += value;
+                    ScanProgress += value;
                 }
                 [MethodImpl(MethodImplOptions.Synchronized)]
                 remove
                 {
-                    h -= value;
+                    ScanProgress -= value;
                 }
             }
 
             protected virtual void RaiseScanProgressEvent()
             {
-                if (h != null)
+                if (ScanProgress != null)
                 {
-                    h(this, new EventArgs());
+                    ScanProgress(this, new EventArgs());
                 }
             }
 
@@ -552,20 +552,20 @@ namespace Evrelix
                 [MethodImpl(MethodImplOptions.Synchronized)]
                 add
                 {
-                    i += value;
+                    SyncProgress += value;
                 }
                 [MethodImpl(MethodImplOptions.Synchronized)]
                 remove
                 {
-                    i -= value;
+                    SyncProgress -= value;
                 }
             }
 
             protected virtual void RaiseSyncProgressEvent()
             {
-                if (i != null)
+                if (SyncProgress != null)
                 {
-                    i(this, new EventArgs());
+                    SyncProgress(this, new EventArgs());
                 }
             }
 
