@@ -815,10 +815,10 @@ namespace Evrelix
                     /// </summary>
                     public event ProgressEventHandler ProgressEvent
                     {
-                        // Handlers are stored in g. The add and remove accessors only forward to
-                        // it.
-                        add { g += value; }
-                        remove { g -= value; }
+                        // Handlers are stored in _progressEventHandler. The add and remove
+                        // accessors only forward to it.
+                        add { _progressEventHandler += value; }
+                        remove { _progressEventHandler -= value; }
                     }
                     /// <summary>
                     /// A helper method for raising events that automatically checks for event registration
@@ -829,9 +829,9 @@ namespace Evrelix
                         // The null check covers the case of no subscribers. EventArgs carries no
                         // data, so listeners must read the progress value from the volume
                         // themselves.
-                        if (g != null)
+                        if (_progressEventHandler != null)
                         {
-                            g(this, new EventArgs());
+                            _progressEventHandler(this, new EventArgs());
                         }
                     }
 

@@ -188,7 +188,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                 _journalCommandsCount += 1;
                 // Journal record layout: a command byte, the target position, the length, and then
                 // the payload bytes.
-                _journalWriter.Write( (Byte)IO.Journal.JournalCommands.UpdateData );
+                _journalWriter.Write( (Byte)JournalCommand.WriteObject );
                 _journalWriter.Write( newEntry.Position );
                 _journalWriter.Write( newEntry.Length );
                 _journalWriter.BaseStream.Write( bytes, 0, bytes.Length );
@@ -314,7 +314,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                     _journalTempHeader.LastCompactedKey = 0;
 
                     _journalCommandsCount += 1;
-                    _journalWriter.Write( (Byte)IO.Journal.JournalCommands.SetObjectbaseLength );
+                    _journalWriter.Write( (Byte)JournalCommand.ShrinkObjectbase );
                     _journalWriter.Write( (UInt32)0 );                              // Not used
                     _journalWriter.Write( (UInt32)( entry.Position + entry.Length ) ); // New Objectbase Length
 
@@ -357,7 +357,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 
                                 // Record journal to move object
                                 _journalCommandsCount += 1;
-                                _journalWriter.Write( (Byte)IO.Journal.JournalCommands.UpdateData );
+                                _journalWriter.Write( (Byte)JournalCommand.WriteObject );
                                 _journalWriter.Write( prevEOFPosition );
                                 _journalWriter.Write( entry2.Length );
                                 // Copy Objectbase to journal

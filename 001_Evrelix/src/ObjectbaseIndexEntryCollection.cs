@@ -123,7 +123,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
         /// </summary>
         public void Serialize( BinaryWriter writer ) {
             foreach ( KeyValuePair<uint, ObjectbaseIndexEntry> entry in _list ) {
-                writer.Write( (Byte)Evrelix.IO.Journal.JournalCommands.UpdateIndex);
+                writer.Write( (Byte)JournalCommand.WriteIndexEntry);
                 writer.Write( ObjectbaseIndexEntry.CalculateEntryPosition( entry.Key, _parent.PreHeaderLength ) );
                 writer.Write( ObjectbaseIndexEntry.EntryLength );
                 entry.Value.Serialize( writer );

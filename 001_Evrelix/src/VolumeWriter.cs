@@ -3,10 +3,10 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Xml;
-using Evrelix.Conversion;
+using static Evrelix.Conversion;
 using Evrelix.Security;
-using Evrelix.Security.Encryption;
-using Evrelix.Security.Hashes;
+using static Evrelix.Security.Encryption;
+using static Evrelix.Security.Hashes;
 
 namespace Evrelix
 {
@@ -284,19 +284,19 @@ namespace Evrelix
                         origin.Seek(0, SeekOrigin.Begin);
 
                         // Passthrough
-                        if (resource.CompressionOption == Compression.CompressionOption.None && resource.EncryptionOption == EncryptionOption.None)
+                        if (resource.CompressionOption == Compression.CompressionOption.NotCompressed && resource.EncryptionOption == EncryptionOption.NotEncrypted)
                             origin.WriteTo(result);
 
                         // Compression
-                        if (resource.CompressionOption != Compression.CompressionOption.None && resource.EncryptionOption == EncryptionOption.None && compressionScheme == Compression.CompressionScheme.Lzma)
+                        if (resource.CompressionOption != Compression.CompressionOption.NotCompressed && resource.EncryptionOption == EncryptionOption.NotEncrypted && compressionScheme == Compression.CompressionScheme.Lzma)
                             Compression.Lzma.CompressMemoryStream(origin, result, resource.CompressionOption);
                         
                         // Encryption
-                        if (resource.CompressionOption == Compression.CompressionOption.None && resource.EncryptionOption == EncryptionOption.Encrypted && encryptionScheme == EncryptionScheme.Aes256)                        
+                        if (resource.CompressionOption == Compression.CompressionOption.NotCompressed && resource.EncryptionOption == EncryptionOption.Encrypted && encryptionScheme == EncryptionScheme.Aes256)                        
                             Aes256.EncryptMemoryStream(origin, result, volumeID.ToByteArray(), volumeID.GetHash128());
                         
                         // Compression and Encryption
-                        if (resource.CompressionOption != Compression.CompressionOption.None && resource.EncryptionOption == EncryptionOption.Encrypted && encryptionScheme == EncryptionScheme.Aes256 && compressionScheme == Compression.CompressionScheme.Lzma)
+                        if (resource.CompressionOption != Compression.CompressionOption.NotCompressed && resource.EncryptionOption == EncryptionOption.Encrypted && encryptionScheme == EncryptionScheme.Aes256 && compressionScheme == Compression.CompressionScheme.Lzma)
                             Aes256.CompressAndEncryptMemoryStream(origin, result, volumeID.ToByteArray(), volumeID.GetHash128(),Compression.CompressionScheme.Lzma,resource.CompressionOption);
 
                         // Destination stream is zero bytes in length because an error occured during the encryption, moving on regardless using raw source bytes
