@@ -92,6 +92,7 @@ namespace Evrelix {
               // Walks downward one key at a time, so the cost grows with the gap of inactive keys.
               // If LowestKey is 0, the unsigned counter wraps at zero instead of ending the loop.
               for (UInt32 i = key; i >= _header.LowestKey; i--) {
+                readerIndex.BaseStream.Seek(ObjectbaseIndexEntry.CalculateEntryPosition(i, _preHeaderLength), SeekOrigin.Begin);
                 entry.Deserialize(readerIndex, key);
 
                 if (entry.IsActive) {
@@ -174,7 +175,7 @@ namespace Evrelix {
             }
 
             try {
-              UInt32 position = ObjectbaseIndexEntry.CalculateEntryPosition(1, _preHeaderLength);
+              UInt32 position = ObjectbaseIndexEntry.CalculateEntryPosition(_header.LowestKey, _preHeaderLength);
               fsIndex = new FileStream(_filenamePrimaryIndex, FileMode.Open, FileAccess.Read, FileShare.Read);
 
               if (position > fsIndex.Length) {
@@ -647,14 +648,20 @@ namespace Evrelix {
               _journalTempHeader.DeletedCount++;
               _journalTempHeader.DeletedSize += currentEntry.Length;
 
-              // LowestKey and HighestKey follow the linked-list neighbours. When the last active
+              // LowestKey and HighestKey follow the active keys in key order. When the last active
               // entry goes, every bound is reset to 0.
-              if (key == _journalTempHeader.LowestKey) {
-                _journalTempHeader.LowestKey = currentEntry.NextKey;
+              if (key == _journalTempHeader.LowestKey && _journalTempHeader.ActiveCount > 0) {
+                do {
+                  _journalTempHeader.LowestKey++;
+                  nextEntry = _journalEntries[_journalTempHeader.LowestKey];
+                } while (nextEntry == null || !nextEntry.IsActive);
               }
 
-              if (key == _journalTempHeader.HighestKey) {
-                _journalTempHeader.HighestKey = currentEntry.PreviousKey;
+              if (key == _journalTempHeader.HighestKey && _journalTempHeader.ActiveCount > 0) {
+                do {
+                  _journalTempHeader.HighestKey--;
+                  previousEntry = _journalEntries[_journalTempHeader.HighestKey];
+                } while (previousEntry == null || !previousEntry.IsActive);
               }
 
               if (_journalTempHeader.ActiveCount == 0) {
@@ -786,6 +793,9 @@ namespace Evrelix {
                   lastEntry.NextKey = entry.Key;
                   _journalEntries[lastEntry.Key] = lastEntry;
                   _journalTempHeader.LinkedKeyEnd = entry.Key;
+                  // The old slot is left behind for compaction to reclaim.
+                  _journalTempHeader.DeletedCount++;
+                  _journalTempHeader.DeletedSize += entry.Length;
                   // The checked block makes the new position throw on overflow rather than wrap.
                   entry.Position = checked(lastEntry.Position + lastEntry.Length);
                   entry.PreviousKey = lastEntry.Key;

@@ -50,7 +50,9 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 				// If Journal file exist, process it
                 if ( File.Exists( _filenameJournal ) ) {
                     // A journal left on disk is replayed during construction, so changes that were
-                    // journaled but not yet applied are completed before first use.
+                    // journaled but not yet applied are completed before first use. The replay
+                    // opens the index itself, so it is released first.
+                    fs.Close();
                     ProcessJournal();
                 }
             }
@@ -147,13 +149,12 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 
                 // Create new index entry
                 ObjectbaseIndexEntry prevEntry;
-                // The first key ever issued starts the linked list, and its data sits at position
-                // 0.
-                if ( _journalTempHeader.CurrentKey == 1 ) {
-                    _journalTempHeader.LinkedKeyStart = 1;
-                    _journalTempHeader.LinkedKeyEnd = 1;
-                    _journalTempHeader.LowestKey = 1;
-                    _journalTempHeader.HighestKey = 1;
+                // A new key starts an empty linked list, and its data sits at position 0.
+                if ( _journalTempHeader.LinkedKeyEnd == 0 ) {
+                    _journalTempHeader.LinkedKeyStart = _journalTempHeader.CurrentKey;
+                    _journalTempHeader.LinkedKeyEnd = _journalTempHeader.CurrentKey;
+                    _journalTempHeader.LowestKey = _journalTempHeader.CurrentKey;
+                    _journalTempHeader.HighestKey = _journalTempHeader.CurrentKey;
                 }
                 else {
                     // A later object is placed directly after the current tail of the linked list.
@@ -165,8 +166,6 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                     newEntry.Key = _journalTempHeader.CurrentKey;
                     newEntry.PreviousKey = prevEntry.Key;
                     prevEntry.NextKey = newEntry.Key;
-                    // The indexer setter only adds a key that is not already held, so a tail that
-                    // is already in the journal collection keeps its older copy here.
                     _journalEntries[prevEntry.Key] = prevEntry;
                     prevEntry = null;
                 }
@@ -312,6 +311,9 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                 ObjectbaseIndexEntry entry = GetObjectInfo( _journalTempHeader.LinkedKeyEnd );
                 if ( entry != null ) {
                     _journalTempHeader.LastCompactedKey = 0;
+                    // Everything past the last object goes, and with it every deleted slot.
+                    _journalTempHeader.DeletedCount = 0;
+                    _journalTempHeader.DeletedSize = 0;
 
                     _journalCommandsCount += 1;
                     _journalWriter.Write( (Byte)JournalCommand.ShrinkObjectbase );
@@ -335,6 +337,8 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                 objectbaseLength = fsObjectbase.Length;
 
                 if ( currentKey == 0 ) { currentKey = _journalTempHeader.LinkedKeyStart; }
+                // A resumed pass starts where the last compacted object already stands.
+                else { prevEOFPosition = GetObjectInfo( currentKey ).Position; }
                 // At most 10000 keys are visited per pass, which bounds the time the write lock is
                 // held.
                 for ( Int32 counter = 0; counter < 10000; counter++ ) {
@@ -375,19 +379,19 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                                 _journalEntries.Add( entry2 );
                             }
                         }
-                        else {
-                            _journalTempHeader.DeletedCount -= 1;
-                            _journalTempHeader.DeletedSize -= entry2.Length;
-
-                            entry2.Position = 0;
-                            entry2.Length = 0;
-                            entry2.PreviousKey = 0;
-                            entry2.NextKey = 0;
-                            _journalEntries.Add( entry2 );
-                        }
 
                         // Increment previous end of file position
                         prevEOFPosition += entry2.Length;
+                    }
+                    else {
+                        _journalTempHeader.DeletedCount -= 1;
+                        _journalTempHeader.DeletedSize -= entry2.Length;
+
+                        entry2.Position = 0;
+                        entry2.Length = 0;
+                        entry2.PreviousKey = 0;
+                        entry2.NextKey = 0;
+                        _journalEntries.Add( entry2 );
                     }
 
                     // We need to check this here due to the above condition that may

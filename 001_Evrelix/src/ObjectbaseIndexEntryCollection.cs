@@ -42,11 +42,8 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
             set {
                 if ( value == null ) { throw new ArgumentNullException( "value" ); }
                 if ( value.Key == 0 ) { throw new ArgumentOutOfRangeException( "Key is zero." ); }
-                // Only the first value stored for a key is kept, and later sets for that key are
-                // ignored.
-                if ( !_list.ContainsKey( key ) ) {
-                    _list.Add( key, value );
-                }
+                // The last value stored for a key is kept.
+                _list[key] = value;
             }
         }
 
