@@ -806,7 +806,7 @@ namespace Evrelix {
 									// Security Roles
 									else if (xml.Name == "CompactRolesManager") { this._roles.Deserialize(xml.ReadOuterXml()); }
 									// Volume Schemes
-									else if (xml.Name == "Schemes") {
+									if (xml.Name == "Schemes") {
 										// A missing or unparsable attribute falls back to the
 										// given default, such as Base64, Lzma, Aes256 or Sha256; a
 										// value of None is rejected just below, which fails the

@@ -436,7 +436,8 @@ namespace Evrelix
                                 File.Delete(_filenameTemp);
                             }
 
-                            // raw file stream used through-out the class
+                            // raw file stream used through-out the class; a failure can leave the old one open
+                            if (_fileStream != null) { _fileStream.Close(); }
                             _fileStream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.None);
 
                             _progress = 0;
@@ -535,7 +536,8 @@ namespace Evrelix
                                 File.Delete(_filenameTemp);
                             }
 
-                            // raw file stream used through-out the class
+                            // raw file stream used through-out the class; a failure can leave the old one open
+                            if (_fileStream != null) { _fileStream.Close(); }
                             _fileStream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.None);
 
                             _progress = 0;
@@ -663,7 +665,8 @@ namespace Evrelix
                                 File.Delete(_filenameTemp);
                             }
 
-                            // raw file stream used through-out the class
+                            // raw file stream used through-out the class; a failure can leave the old one open
+                            if (_fileStream != null) { _fileStream.Close(); }
                             _fileStream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.None);
 
                             _progress = 0;
@@ -792,7 +795,8 @@ namespace Evrelix
                                 File.Delete(_filenameTemp);
                             }
 
-                            // raw file stream used through-out the class
+                            // raw file stream used through-out the class; a failure can leave the old one open
+                            if (_fileStream != null) { _fileStream.Close(); }
                             _fileStream = new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.None);
 
                             _progress = 0;

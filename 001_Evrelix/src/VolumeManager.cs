@@ -641,9 +641,9 @@ namespace Evrelix
 
                         try
                         {
-                            // Integrity is checked against the temporary file through a separate
-                            // read-only handle, so _fileStream's position is not disturbed.
-                            fs = new FileStream(_filenameTemp, FileMode.Open, FileAccess.Read, FileShare.Read);
+                            // Integrity is checked against the volume's own stored bytes, through the
+                            // stream that holds the volume open.
+                            fs = _fileStream;
 
                             foreach (KeyValuePair<string, ResourceInfo> pair in _resources)
                             {
@@ -692,13 +692,7 @@ namespace Evrelix
                         }
                         finally
                         {
-                            if (fs != null)
-                            {
-                                fs.Close();
-                                fs.Dispose();
-                                fs = null;
-                            }
-
+                            fs = null;
                             buffer = null;
                             hashResult = null;
                         }
@@ -733,7 +727,7 @@ namespace Evrelix
 
                         try
                         {
-                            fs = new FileStream(_filenameTemp, FileMode.Open, FileAccess.Read, FileShare.Read);
+                            fs = _fileStream;
                             // Unlike the other lookups, this kiri is not resolved as an alias or
                             // validated before use.
                             ResourceInfo info = _resources[kiri];
@@ -777,13 +771,7 @@ namespace Evrelix
                         }
                         finally
                         {
-                            if (fs != null)
-                            {
-                                fs.Close();
-                                fs.Dispose();
-                                fs = null;
-                            }
-
+                            fs = null;
                             buffer = null;
                             hashResult = null;
                         }
@@ -877,7 +865,7 @@ namespace Evrelix
                         // Does kiri exist?
                         if (!_resources.ContainsKey(kiri))
                         {
-                            _methodStatus.Source = newKiri;
+                            _methodStatus.Source = kiri;
                             _methodStatus.Status = MethodStatusResult.ResourceNotFound;
                             return result;
                         }

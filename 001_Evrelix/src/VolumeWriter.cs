@@ -166,7 +166,7 @@ namespace Evrelix
                         // The hash covers the text as written into the file and is keyed with the
                         // volume id's 128-bit hash. A reader must hash the same text with the same
                         // id to verify it.
-                        resource.IntegrityHash = Sha256.GetHash(binaryContent, _id.GetHash128());
+                        resource.IntegrityHash = GetHash(binaryContent);
              
                         resource.ProcessedLength = binaryContent.Length;
 
@@ -214,7 +214,7 @@ namespace Evrelix
                         content = null;
 
                         // The hash covers the encoded text, not the original bytes.
-                        resource.IntegrityHash = Sha256.GetHash(binaryContent, _id.GetHash128());
+                        resource.IntegrityHash = GetHash(binaryContent);
 
                         // This is the length of the encoded text in characters, not the length of
                         // the original content.
@@ -229,6 +229,22 @@ namespace Evrelix
                         _writer.WriteRaw(resource.Serialize());
 
                         _writer.WriteEndElement();
+                    }
+
+                    /// <summary>
+                    /// Hashes the text with the volume's hash scheme; the keyed schemes use the volume id's 128-bit hash.
+                    /// </summary>
+                    private byte[] GetHash(string text)
+                    {
+                        byte[] data = Encoding.UTF8.GetBytes(text);
+
+                        switch (_schemes.HashScheme)
+                        {
+                            case HashScheme.CRC32: return CRC32.GetHash(data);
+                            case HashScheme.MD5: return MD5.GetHash(data, _id.GetHash128());
+                            case HashScheme.Sha512: return Sha512.GetHash(data, _id.GetHash128());
+                            default: return Sha256.GetHash(data, _id.GetHash128());
+                        }
                     }
 
                     /// <summary>
