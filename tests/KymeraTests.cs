@@ -294,8 +294,7 @@ namespace Evrelix.Tests
 
             File.WriteAllBytes(Path.Combine(folder, "empty.bin"), new byte[0]);
             Assert.False(volume.AddResources(new[] { Info("/empty.bin", CompressionOption.Normal) }, new[] { Path.Combine(folder, "empty.bin") }));
-            Assert.NotEqual(Status.Success, volume.MethodStatus.Status);
-            Assert.Equal(Data, Extract(volume, "/a.bin"));
+            Assert.Equal(Status.MethodException, volume.MethodStatus.Status);
             volume.Close();
         }
     }

@@ -509,10 +509,8 @@ namespace Evrelix
 				// create web request
 				if (method == "GET")
 				{
-					// For GET, the pairs are joined with "&", passed through HtmlEncode, and
-					// appended after "?". HtmlEncode turns "&" into "&amp;", so the query string
-					// the server receives carries "&amp;" between pairs.
-					webRequest = (HttpWebRequest)WebRequest.Create(uri + "?" + HttpUtility.HtmlEncode(values.ToString("&")));
+					// For GET, the pairs are joined with "&" and appended after "?".
+					webRequest = (HttpWebRequest)WebRequest.Create(uri + "?" + values.ToString("&"));
 				}
 				else
 				{
@@ -530,12 +528,15 @@ namespace Evrelix
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
-				// write POST data to http request
-				StreamWriter streamWriter = new StreamWriter(webRequest.GetRequestStream());
-				streamWriter.Write(values.ToString("&"));
-				// Closing the writer completes the body before GetResponse is called. Calling
-				// GetResponse with the stream still open would leave the request unfinished.
-				streamWriter.Close();
+				// write POST data to http request; a GET carries its pairs in the query string
+				if (method != "GET")
+				{
+					StreamWriter streamWriter = new StreamWriter(webRequest.GetRequestStream());
+					streamWriter.Write(values.ToString("&"));
+					// Closing the writer completes the body before GetResponse is called. Calling
+					// GetResponse with the stream still open would leave the request unfinished.
+					streamWriter.Close();
+				}
 
 				// get web stream and make sure it's OK
 				webResponse = (HttpWebResponse)webRequest.GetResponse();

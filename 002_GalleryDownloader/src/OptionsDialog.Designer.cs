@@ -305,7 +305,7 @@ this.numericUpDownMaximumCrawlHeight.Value = new decimal(new int[] {
 // labelMaximumCrawlHeight
 // 
 this.labelMaximumCrawlHeight.AutoSize = true;
-this.labelMaximumCrawlHeight.Location = new System.Drawing.Point(22, 54);
+this.labelMaximumCrawlHeight.Location = new System.Drawing.Point(293, 54);
 this.labelMaximumCrawlHeight.Name = "labelMaximumCrawlHeight";
 this.labelMaximumCrawlHeight.Size = new System.Drawing.Size(117, 13);
 this.labelMaximumCrawlHeight.TabIndex = 14;
@@ -326,7 +326,7 @@ this.numericUpDownMaximumCrawlDepth.Value = new decimal(new int[] {
 // labelMaximumCrawlDepth
 // 
 this.labelMaximumCrawlDepth.AutoSize = true;
-this.labelMaximumCrawlDepth.Location = new System.Drawing.Point(293, 54);
+this.labelMaximumCrawlDepth.Location = new System.Drawing.Point(22, 54);
 this.labelMaximumCrawlDepth.Name = "labelMaximumCrawlDepth";
 this.labelMaximumCrawlDepth.Size = new System.Drawing.Size(115, 13);
 this.labelMaximumCrawlDepth.TabIndex = 12;

@@ -2,7 +2,7 @@ namespace GalleryDownloader
 {
     using System;
     using System.Windows.Forms;
-    using SiteDownloader;
+    using static GalleryDownloader.SiteDownloader;
 
     /// <summary>
     /// The Options dialog box.
@@ -93,24 +93,33 @@ namespace GalleryDownloader
             // buttonOK has DialogResult.OK, so this handler runs before the dialog closes. The
             // caller should read Options only after an OK result; Cancel leaves the options last
             // assigned.
-            this._options = new DownloadOptionsInfo (
-                this.textBoxDownloadExtensions.Text,
-                this.textBoxDownloadIgnore.Text,
-                this.textBoxLocalStorage.Text,
-                Convert.ToInt32 (this.numericUpDownMaximumCrawlDepth.Value),
-                Convert.ToInt32 (this.numericUpDownMaximumCrawlHeight.Value),
-                Convert.ToInt32 (this.numericUpDownMaximumFilesize.Value),
-                Convert.ToInt32 (this.numericUpDownMinimumFilesize.Value),
-                this.checkBoxOverwriteIfExists.Checked,
-                this.textBoxPageExtensions.Text,
-                string.Empty,
-                this.checkBoxCrawlAllPages.Checked,
-                Convert.ToInt32 (this.numericUpDownRequestTimeout.Value) * 1000,
-                Convert.ToInt32 (this.numericUpDownDownloadTimeout.Value) * 1000,
-                this.textBoxUserAgent.Text,
-                Convert.ToInt32 (this.numericUpDownThrottleBytes.Value),
-                Convert.ToInt32 (this.numericUpDownThrottleFilesCount.Value),
-                Convert.ToInt32 (this.numericUpDownThrottleInterval.Value) * 1000);
+            // An empty required field is refused, and the dialog stays open to correct it.
+            try
+            {
+                this._options = new DownloadOptionsInfo (
+                    this.textBoxDownloadExtensions.Text,
+                    this.textBoxDownloadIgnore.Text,
+                    this.textBoxLocalStorage.Text,
+                    Convert.ToInt32 (this.numericUpDownMaximumCrawlDepth.Value),
+                    Convert.ToInt32 (this.numericUpDownMaximumCrawlHeight.Value),
+                    Convert.ToInt32 (this.numericUpDownMaximumFilesize.Value),
+                    Convert.ToInt32 (this.numericUpDownMinimumFilesize.Value),
+                    this.checkBoxOverwriteIfExists.Checked,
+                    this.textBoxPageExtensions.Text,
+                    string.Empty,
+                    this.checkBoxCrawlAllPages.Checked,
+                    Convert.ToInt32 (this.numericUpDownRequestTimeout.Value) * 1000,
+                    Convert.ToInt32 (this.numericUpDownDownloadTimeout.Value) * 1000,
+                    this.textBoxUserAgent.Text,
+                    Convert.ToInt32 (this.numericUpDownThrottleBytes.Value),
+                    Convert.ToInt32 (this.numericUpDownThrottleFilesCount.Value),
+                    Convert.ToInt32 (this.numericUpDownThrottleInterval.Value) * 1000);
+            }
+            catch (ArgumentException)
+            {
+                this.DialogResult = DialogResult.None;
+                return;
+            }
 
             // This only changes the in-memory settings; nothing here calls Save, so persisting
             // them is up to the caller.

@@ -315,7 +315,7 @@ namespace GalleryDownloader {
                         urlsList.Clear();
                         urlsList = null;
 
-                        urlsList = Net.ParseHtmlPage(_startUrlPaths, url, _content, new string[] { "src", "href" }, _options.DownloadExtensions.Split(separators), _options.DownloadIgnoreText.Split(separators), new string[] { }, _options.MaximumCrawlDepth, _options.MaximumCrawlHeight);
+                        urlsList = Net.ParseHtmlPage(_startUrlPaths, url, _content, new string[] { "src", "href" }, _options.DownloadExtensions.Split(separators), downloadIgnoreText, new string[] { }, _options.MaximumCrawlDepth, _options.MaximumCrawlHeight);
 
                         //Merge results
                         for (int i = 0; i < urlsList.Count; i++) {

@@ -1,0 +1,22 @@
+namespace GalleryDownloader
+{
+    using System;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// The application's entry point.
+    /// </summary>
+    internal static class Program
+    {
+        /// <summary>
+        /// Runs the main window.
+        /// </summary>
+        [STAThread]
+        private static void Main ()
+        {
+            Application.EnableVisualStyles ();
+            Application.SetCompatibleTextRenderingDefault (false);
+            Application.Run (new MainForm ());
+        }
+    }
+}
