@@ -3038,9 +3038,9 @@ namespace Evrelix
 				private string _password = string.Empty;
 				
 				/// <summary>
-				/// Gets the server URI to use based on IsLive value.
+				/// Gets the server URI to use based on IsLive value, or sets another NVP endpoint.
 				/// </summary>
-				public string ServerUri { get { return _serverUri; } }
+				public string ServerUri { get { return _serverUri; } set { _serverUri = value; } }
 				private string _serverUri = string.Empty;
 				
 				/// <summary>
