@@ -693,11 +693,12 @@ namespace Evrelix
                         {
                             StringBuilder builder = new StringBuilder();
 
-                            // Each pass reads the next node and then appends its outer XML.
-                            // Several top-level fragments are concatenated without a root element.
+                            // Each pass appends the outer XML of the node it stands on, which moves
+                            // to the next node. Several top-level fragments are concatenated
+                            // without a root element.
+                            reader.Read();
                             while (!reader.EOF)
                             {
-                                reader.Read();
                                 builder.Append(reader.ReadOuterXml());
                             }
 

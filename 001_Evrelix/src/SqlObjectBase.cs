@@ -60,7 +60,7 @@ namespace Evrelix
                         get { return _key; }
                         protected set
                         {
-                            if (_key == 0)
+                            if (value == 0)
                                 throw new ArgumentOutOfRangeException("key is zero.");
 
                             _key = value;
