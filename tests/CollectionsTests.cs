@@ -56,6 +56,11 @@ namespace Evrelix.Tests
             Collections.UrlEncodedNameValuePairsCollection copy = new Collections.UrlEncodedNameValuePairsCollection();
             copy.Copy(pairs);
             Assert.Equal("x=1 & y", copy["q"]);
+            Collections.AttributesList plain = new Collections.AttributesList();
+            plain.Add("k", "v=w");
+            Collections.AttributesList plainCopy = new Collections.AttributesList();
+            plainCopy.Copy(plain);
+            Assert.Equal("v=w", plainCopy["k"]);
             Collections.UrlEncodedNameValuePairsCollection pairsRead = new Collections.UrlEncodedNameValuePairsCollection();
             pairsRead.Deserialize(pairs.Serialize());
             Assert.Equal("x=1 & y", pairsRead["q"]);
