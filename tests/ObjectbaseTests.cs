@@ -214,6 +214,69 @@ namespace Evrelix.Tests
             Assert.Equal("tail", Get(store, 4));
         }
 
+        [Fact]
+        public void GrowNextToANewOrChangedObject()
+        {
+            string file = NewStore();
+            Objectbase store = Open(file);
+            Batch(store, null, "1", "2", "3");
+            string grown = new string('g', 200);
+            Batch(store, () =>
+            {
+                Assert.True(store.UpdateObject(2, new Note(grown + "2").Serialize()));
+                Assert.True(store.UpdateObject(1, new Note(grown + "1").Serialize()));
+            });
+            // Key 1 is last; its new next neighbour is key 4, added in the same batch.
+            Batch(store, () => Assert.True(store.UpdateObject(1, new Note(grown + grown).Serialize())), "4");
+
+            store = Open(file);
+            CompactAll(store);
+            Assert.Equal(grown + grown, Get(store, 1));
+            Assert.Equal(grown + "2", Get(store, 2));
+            Assert.Equal("3", Get(store, 3));
+            Assert.Equal("4", Get(store, 4));
+            Assert.Equal(store.ActiveSize, (UInt32)new FileInfo(file).Length);
+        }
+
+        [Fact]
+        public void CompactAnEmptiedStore()
+        {
+            string file = NewStore();
+            Objectbase store = Open(file);
+            Batch(store, null, "1", "2", "3");
+            Batch(store, () =>
+            {
+                for (UInt32 key = 1; key <= 3; key++) Assert.True(store.RemoveObject(key));
+            });
+
+            CompactAll(store);
+            Assert.Equal(0u, store.DeletedCount);
+            Assert.Equal(0L, new FileInfo(file).Length);
+            Assert.Equal(new UInt32[] { 4 }, Batch(store, null, "new").ToArray());
+            Assert.Equal("new", Get(store, 4));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WriteBetweenCompactCalls(bool grow)
+        {
+            string file = NewStore();
+            Objectbase store = Open(file);
+            string big = new string('c', 440000);
+            Batch(store, null, "1", big, big, big, big, big);
+            Batch(store, () => Assert.True(store.RemoveObject(1)));
+            // The first call moves keys 2 to 4 and stops, the last compacted key being 4.
+            store.Compact();
+            Batch(store, () => Assert.True(grow ? store.UpdateObject(4, new Note(big + "4").Serialize()) : store.RemoveObject(4)));
+
+            CompactAll(store);
+            Assert.Equal(0u, store.DeletedCount);
+            Assert.Equal(store.ActiveSize, (UInt32)new FileInfo(file).Length);
+            Assert.Equal(big, Get(store, 5));
+            if (grow) Assert.Equal(big + "4", Get(store, 4));
+        }
+
         private static void Link(string target, string link)
         {
             using (Process ln = Process.Start(new ProcessStartInfo("ln", "\"" + target + "\" \"" + link + "\"") { UseShellExecute = false }))

@@ -671,6 +671,11 @@ namespace Evrelix {
                 _journalTempHeader.HighestKey = 0;
               }
 
+              // A resumed compaction must start from an object that still stands compacted.
+              if (key == _journalTempHeader.LastCompactedKey) {
+                _journalTempHeader.LastCompactedKey = currentEntry.PreviousKey;
+              }
+
               // Unlinks the entry from the doubly linked list, patching the list start or end when
               // it has no neighbour on that side.
               if (currentEntry.PreviousKey > 0) {
@@ -784,7 +789,7 @@ namespace Evrelix {
                   }
 
                   if (entry.NextKey > 0) {
-                    nextEntry = this.GetObjectInfo(entry.NextKey);
+                    nextEntry = _journalEntries[entry.NextKey];
                     nextEntry.PreviousKey = entry.PreviousKey;
                     _journalEntries[nextEntry.Key] = nextEntry;
                   }
@@ -793,6 +798,10 @@ namespace Evrelix {
                   lastEntry.NextKey = entry.Key;
                   _journalEntries[lastEntry.Key] = lastEntry;
                   _journalTempHeader.LinkedKeyEnd = entry.Key;
+                  // A resumed compaction must start from an object that still stands compacted.
+                  if (_journalTempHeader.LastCompactedKey == entry.Key) {
+                    _journalTempHeader.LastCompactedKey = entry.PreviousKey;
+                  }
                   // The old slot is left behind for compaction to reclaim.
                   _journalTempHeader.DeletedCount++;
                   _journalTempHeader.DeletedSize += entry.Length;

@@ -308,10 +308,12 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
             // Check whether the last active object has been compacted
             // If yes, then delete all objects after the last key
             if ( _journalTempHeader.LastCompactedKey == _journalTempHeader.LinkedKeyEnd ) {
-                ObjectbaseIndexEntry entry = GetObjectInfo( _journalTempHeader.LinkedKeyEnd );
+                // An emptied store has no last object, and shrinks to nothing.
+                ObjectbaseIndexEntry entry = _journalTempHeader.LinkedKeyEnd == 0 ? new ObjectbaseIndexEntry() : GetObjectInfo( _journalTempHeader.LinkedKeyEnd );
                 if ( entry != null ) {
                     _journalTempHeader.LastCompactedKey = 0;
-                    // Everything past the last object goes, and with it every deleted slot.
+                    // Every object before it stands compacted, so everything past the last object
+                    // goes, and with it every deleted slot.
                     _journalTempHeader.DeletedCount = 0;
                     _journalTempHeader.DeletedSize = 0;
 
@@ -337,7 +339,8 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                 objectbaseLength = fsObjectbase.Length;
 
                 if ( currentKey == 0 ) { currentKey = _journalTempHeader.LinkedKeyStart; }
-                // A resumed pass starts where the last compacted object already stands.
+                // A resumed pass starts where the last compacted object already stands; a write that
+                // removes or moves that object steps LastCompactedKey back to its previous key.
                 else { prevEOFPosition = GetObjectInfo( currentKey ).Position; }
                 // At most 10000 keys are visited per pass, which bounds the time the write lock is
                 // held.
