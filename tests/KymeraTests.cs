@@ -160,6 +160,19 @@ namespace Evrelix.Tests
         }
 
         [Fact]
+        public void RenameFolderRenamesOnlyTheLeadingFolder()
+        {
+            Kymera.VolumeManager volume = Open(Filled());
+            Assert.True(volume.CreateFolder("/docs/x/docs/", false));
+            Assert.True(volume.MoveResource("/docs/plain.bin", "/docs/x/docs/plain.bin"));
+            Assert.True(volume.RenameFolder("/docs/", "/b/"));
+            Assert.True(volume.FolderExists("/b/x/docs/"));
+            Assert.False(volume.FolderExists("/b/x/b/"));
+            Assert.Equal(Data, Extract(volume, "/b/x/docs/plain.bin"));
+            volume.Close();
+        }
+
+        [Fact]
         public void VolumeMetadataSurvivesAReopen()
         {
             string path = Filled();
@@ -282,8 +295,9 @@ namespace Evrelix.Tests
             List<int> progress = new List<int>();
             volume.ProgressEvent += (s, e) => progress.Add(volume.Progress);
             File.WriteAllBytes(Path.Combine(folder, "a.bin"), Data);
-            Assert.True(volume.AddResources(new[] { Info("/a.bin") }, new[] { Path.Combine(folder, "a.bin") }));
-            Assert.Contains(100, progress);
+            string a = Path.Combine(folder, "a.bin");
+            Assert.True(volume.AddResources(new[] { Info("/a.bin"), Info("/a2.bin"), Info("/a3.bin"), Info("/a4.bin") }, new[] { a, a, a, a }));
+            Assert.Equal(new[] { 25, 50, 75, 100, 100, 0 }, progress);
 
             Assert.False(volume.AddResources(new[] { Info("/a.bin") }, new[] { Path.Combine(folder, "a.bin") }));
             Assert.Equal(Status.ResourceExists, volume.MethodStatus.Status);
@@ -291,11 +305,31 @@ namespace Evrelix.Tests
             Assert.Equal(Status.ResourceFileNotFound, volume.MethodStatus.Status);
             Assert.False(volume.ExtractResource("no-slash", new MemoryStream()));
             Assert.Equal(Status.InvalidKiri, volume.MethodStatus.Status);
-
-            File.WriteAllBytes(Path.Combine(folder, "empty.bin"), new byte[0]);
-            Assert.False(volume.AddResources(new[] { Info("/empty.bin", CompressionOption.Normal) }, new[] { Path.Combine(folder, "empty.bin") }));
-            Assert.Equal(Status.MethodException, volume.MethodStatus.Status);
             volume.Close();
+        }
+
+        [Fact]
+        public void FailedWriteLeavesTheVolumeAsItWas()
+        {
+            string path = Filled();
+            string empty = Path.Combine(Path.GetDirectoryName(path), "empty.bin");
+            File.WriteAllBytes(empty, new byte[0]);
+            Kymera.VolumeManager volume = Open(path);
+            long offset = volume.GetResourceInfo("/docs/plain.bin").Offset;
+
+            Assert.False(volume.AddResources(new[] { Info("/newdir/empty.bin", CompressionOption.Normal) }, new[] { empty }));
+            Assert.Equal(Status.ResourceStreamLength, volume.MethodStatus.Status);
+            Assert.False(volume.UpdateResources(new[] { Info("/docs/packed.bin") }, new[] { empty }));
+            Assert.Equal(Status.ResourceStreamLength, volume.MethodStatus.Status);
+
+            Assert.False(volume.Contains("/newdir/empty.bin"));
+            Assert.False(volume.FolderExists("/newdir/"));
+            Assert.Equal(offset, volume.GetResourceInfo("/docs/plain.bin").Offset);
+            Assert.Equal(Data, Extract(volume, "/docs/packed.bin"));
+            Assert.Empty(volume.IntegrityCheck());
+            Assert.True(volume.UpdateVolume());
+            volume.Close();
+            Assert.Equal(Data, Extract(Open(path), "/docs/plain.bin"));
         }
     }
 }

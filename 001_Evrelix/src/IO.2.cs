@@ -464,6 +464,11 @@ namespace Evrelix {
 									this._methodStatus.Source = files[i];
 									this._methodStatus.Status = MethodStatusResult.ResourceFileNotFound;
 									return result;
+								} else if (new System.IO.FileInfo(files[i]).Length == 0) {
+									// Empty content is refused before any folder or entry is added.
+									this._methodStatus.Source = files[i];
+									this._methodStatus.Status = MethodStatusResult.ResourceStreamLength;
+									return result;
 								}
 							}
 

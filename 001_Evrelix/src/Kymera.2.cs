@@ -222,6 +222,15 @@ namespace Evrelix
                             {
                                 throw new FileNotFoundException("'" + files[i] + "' not found.");
                             }
+
+                            // Empty content is refused before any entry is removed.
+                            if (new FileInfo(files[i]).Length == 0)
+                            {
+                                _methodStatus.Source = files[i];
+                                _methodStatus.Status = MethodStatusResult.ResourceStreamLength;
+
+                                return isSuccess;
+                            }
                         }
 
 
@@ -564,6 +573,8 @@ namespace Evrelix
                             writer = new VolumeWriter(_filenameTemp, Serialize(), _schemes, _id, _culture);
 
                             int progressCount = 0;
+                            // Step 2 adds each new entry to _resources, so the total is taken once.
+                            int progressTotal = _resources.Count + resources.Length;
 
                             // step 1: copy contents (resource streams)
                             foreach (KeyValuePair<string, ResourceInfo> resource in _resources)
@@ -579,12 +590,7 @@ namespace Evrelix
 
                                 progressCount++;
 
-                                // The denominator is recomputed on every step. In step 2
-                                // _resources.Count grows by one per added entry, so the total
-                                // shifts as the loop runs. For example, with 5 kept and 2 new
-                                // entries, the results are 1/7 … 5/7, then 6/8 = 75 and 7/9 ≈ 78,
-                                // before the explicit 100.
-                                _progress = Convert.ToInt32(decimal.Divide(progressCount, _resources.Count + resources.Length) * 100);
+                                _progress = Convert.ToInt32(decimal.Divide(progressCount, progressTotal) * 100);
                                 RaiseProgressEvent();
                             }
 
@@ -615,7 +621,7 @@ namespace Evrelix
 
                                 progressCount++;
 
-                                _progress = Convert.ToInt32(decimal.Divide(progressCount, _resources.Count + resources.Length) * 100);
+                                _progress = Convert.ToInt32(decimal.Divide(progressCount, progressTotal) * 100);
                                 RaiseProgressEvent();
                             }
 
@@ -698,6 +704,8 @@ namespace Evrelix
 
 
                             int progressCount = 0;
+                            // Step 2 adds each new entry to _resources, so the total is taken once.
+                            int progressTotal = _resources.Count + resources.Length;
 
 
                             // step 1: copy contents
@@ -714,7 +722,7 @@ namespace Evrelix
 
                                 progressCount++;
 
-                                _progress = Convert.ToInt32(decimal.Divide(progressCount, _resources.Count + resources.Length) * 100);
+                                _progress = Convert.ToInt32(decimal.Divide(progressCount, progressTotal) * 100);
                                 RaiseProgressEvent();
                             }
 
@@ -745,7 +753,7 @@ namespace Evrelix
 
                                 progressCount++;
 
-                                _progress = Convert.ToInt32(decimal.Divide(progressCount, _resources.Count + resources.Length) * 100);
+                                _progress = Convert.ToInt32(decimal.Divide(progressCount, progressTotal) * 100);
                                 RaiseProgressEvent();
                             }
 

@@ -1197,9 +1197,7 @@ namespace Evrelix
                         foreach (string s in mem)
                         {
                             FolderInfo fi = new FolderInfo(_folders[s]);
-                            // Replace changes every occurrence of kiri, not only the leading one.
-                            // For example, renaming "/a/" to "/b/" turns "/a/x/" into "/b/x/".
-                            fi.Kiri = fi.Kiri.Replace(kiri, newKiri);
+                            fi.Kiri = newKiri + fi.Kiri.Substring(kiri.Length);
                             // Every moved folder gets a new last-write time, in local time.
                             fi.LastWriteTime = DateTime.Now;
 
@@ -1230,7 +1228,7 @@ namespace Evrelix
                             // Resources under the folder are re-keyed through the same path as
                             // MoveResource, which also updates aliases, roles and dependency
                             // groups. No permission check is made here.
-                            this.UpdateResourceInLists(res, res.Replace(kiri, newKiri));
+                            this.UpdateResourceInLists(res, newKiri + res.Substring(kiri.Length));
                         }
 
                         mem = null;
