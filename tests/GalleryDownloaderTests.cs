@@ -59,7 +59,7 @@ namespace Evrelix.Tests
 
         private static DownloadOptionsInfo Options(string folder, long minSize, long maxSize, int throttleFiles = 0, int throttleInterval = 0)
         {
-            return new DownloadOptionsInfo("jpg|png", string.Empty, folder + Path.DirectorySeparatorChar, 5, 0, maxSize, minSize, false, "html", string.Empty, false, 5000, 5000, string.Empty, 0, throttleFiles, throttleInterval);
+            return new DownloadOptionsInfo("jpg|png", string.Empty, folder + Path.DirectorySeparatorChar, 2, 0, maxSize, minSize, false, "html", string.Empty, false, 5000, 5000, string.Empty, 0, throttleFiles, throttleInterval);
         }
 
         [Fact]
@@ -150,7 +150,8 @@ namespace Evrelix.Tests
         private static LocalSite Gallery(int images)
         {
             LocalSite site = new LocalSite(80);
-            string links = "<a href=\"page2.html\">next</a><img src=\"big.jpg\"><img src=\"tiny.png\">";
+            // deep/x/y/z.jpg lies four levels below the start path, past a maximum crawl depth of 2.
+            string links = "<a href=\"page2.html\">next</a><img src=\"big.jpg\"><img src=\"tiny.png\"><img src=\"deep/x/y/z.jpg\">";
             string links2 = string.Empty;
             for (int i = 1; i <= images; i++)
             {
@@ -161,6 +162,7 @@ namespace Evrelix.Tests
             site.Add("gallery/page2.html", "<html>" + links2 + "</html>");
             site.Add("gallery/big.jpg", CompressionTests.Sample(9000));
             site.Add("gallery/tiny.png", CompressionTests.Sample(100));
+            site.Add("gallery/deep/x/y/z.jpg", CompressionTests.Sample(3000));
             return site;
         }
 
@@ -190,6 +192,7 @@ namespace Evrelix.Tests
                 }
                 Assert.False(File.Exists(Local(folder, "big.jpg")));
                 Assert.False(File.Exists(Local(folder, "tiny.png")));
+                Assert.False(File.Exists(Local(folder, "deep/x/y/z.jpg")));
                 Assert.Empty(Queue(form));
                 Assert.Contains(DownloadState.Downloading, states);
                 Assert.Equal(DownloadState.Inactive, Downloader(form).CurrentDownloadState);

@@ -81,8 +81,13 @@ namespace Evrelix.Tests
             Directory.CreateDirectory(Path.Combine(tree, "sub"));
             File.WriteAllText(Path.Combine(tree, "sub", "x.txt"), "x");
             File.WriteAllText(Path.Combine(tree, "y.txt"), "y");
-            Assert.True(IO.ShredFolder(tree, option));
-            Assert.Empty(Directory.GetFileSystemEntries(folder));
+            // A hard link outside the folder still shows the bytes once the folder is gone.
+            string link = Path.Combine(folder, "link");
+            ObjectbaseTests.Link(Path.Combine(tree, "sub", "x.txt"), link);
+            Assert.True(IO.ShredFolder(tree + Path.DirectorySeparatorChar, option));
+            Assert.Equal(new[] { link }, Directory.GetFileSystemEntries(folder));
+            Assert.NotEqual("x", File.ReadAllText(link));
+            File.Delete(link);
 
             File.WriteAllText(file, "kept");
             Assert.True(IO.ShredFile(file, IO.ShredOption.NoShred));

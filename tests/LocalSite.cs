@@ -9,7 +9,8 @@ namespace Evrelix.Tests
 {
     /// <summary>
     /// A small web site on 127.0.0.1 for the download tests: fixed pages and files, and /echo,
-    /// which answers with the method, the query and the body it was sent.
+    /// which answers with the method, the query and the body it was sent, and /moved, which
+    /// redirects to page.html.
     /// </summary>
     internal sealed class LocalSite : IDisposable
     {
@@ -49,6 +50,11 @@ namespace Evrelix.Tests
                 {
                     string sent = new StreamReader(context.Request.InputStream).ReadToEnd();
                     body = Encoding.UTF8.GetBytes(context.Request.HttpMethod + "|" + context.Request.Url.Query + "|" + sent);
+                }
+                else if (path == "/moved")
+                {
+                    context.Response.Redirect(Root + "page.html");
+                    body = new byte[0];
                 }
                 else
                 {

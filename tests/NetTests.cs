@@ -44,7 +44,8 @@ namespace Evrelix.Tests
 
                 Assert.Equal("<html>hello</html>", Net.DownloadString(site.Root + "page.html", 5000, 5000, true, null, out responseUri));
                 Assert.Equal(string.Empty, Net.DownloadString(site.Root + "missing.html", 5000, 5000, true, null, out responseUri));
-                Assert.Equal(HttpStatusCode.OK, Net.GetUrlStatus(site.Root + "page.html", 5000, 5000, true, null, out responseUri));
+                Assert.Equal(HttpStatusCode.OK, Net.GetUrlStatus(site.Root + "moved", 5000, 5000, true, null, out responseUri));
+                Assert.Equal(site.Root + "page.html", responseUri);
                 Assert.Equal(HttpStatusCode.NotFound, Net.GetUrlStatus(site.Root + "missing.html", 5000, 5000, true, null, out responseUri));
             }
         }
@@ -76,6 +77,9 @@ namespace Evrelix.Tests
 
             List<string> links = Net.ParseHtmlPage(new List<string> { "http://h/a/" }, "http://h/a/index.html", html, new[] { "href", "src" }, new[] { ".jpg" }, new[] { "thumb" }, new string[0], 2, 0);
             Assert.Equal(new List<string> { "http://h/a/index.html", "http://h/a/one.jpg", "http://h/a/sub/two.jpg" }, links);
+            // With maxDepth 0 no depth is checked.
+            links = Net.ParseHtmlPage(new List<string> { "http://h/a/" }, "http://h/a/index.html", "<img src=\"b/c/d/e.jpg\">", new[] { "src" }, new[] { ".jpg" }, new string[0], new string[0], 0, 0);
+            Assert.Equal(new List<string> { "http://h/a/index.html", "http://h/a/b/c/d/e.jpg" }, links);
         }
     }
 }

@@ -277,7 +277,7 @@ namespace Evrelix.Tests
             if (grow) Assert.Equal(big + "4", Get(store, 4));
         }
 
-        private static void Link(string target, string link)
+        internal static void Link(string target, string link)
         {
             using (Process ln = Process.Start(new ProcessStartInfo("ln", "\"" + target + "\" \"" + link + "\"") { UseShellExecute = false }))
             {

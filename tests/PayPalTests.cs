@@ -87,7 +87,6 @@ namespace Evrelix.Tests
             pay.PayerID = "NOBODY";
             pay.Amount = 30M;
             pay.CurrencyCode = "USD";
-            pay.Items = new ExpressCheckout.DoExpressCheckoutPaymentRequest.OrderItem[0];
             Assert.False(ExpressCheckout.DoExpressCheckoutPayment(_profile, pay).Success);
 
             string payerID = _payPal.Approve(token, "ann@example.test", "Ann", "Buyer", "1 Main St", "12345");
@@ -99,7 +98,7 @@ namespace Evrelix.Tests
             pay.Items = new[]
             {
                 new ExpressCheckout.DoExpressCheckoutPaymentRequest.OrderItem("Mug", "M1", 2, 10M, 0M),
-                new ExpressCheckout.DoExpressCheckoutPaymentRequest.OrderItem("Cap", "C1", 1, 10M, 0M),
+                new ExpressCheckout.DoExpressCheckoutPaymentRequest.OrderItem("Cap", null, 1, 10M, 0M),
             };
             ExpressCheckout.DoExpressCheckoutPaymentResponse paid = ExpressCheckout.DoExpressCheckoutPayment(_profile, pay);
             Assert.True(paid.Success, paid.GetHeaderValues());

@@ -821,13 +821,27 @@ namespace Evrelix
                 return true;
             }
 
-            // Success is assumed unless a rename or the delete throws.
+            // Success is assumed unless a file fails to shred, or a rename or the delete throws.
             bool bResult = true;
 
             // local
 
             try
             {
+                // shred every file inside, subfolders included, before the folder goes
+
+                foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                {
+                    if (!ShredFile(file, shredOption))
+                    {
+                        return false;
+                    }
+                }
+
+                // a trailing separator would keep the full name on every rename
+
+                folder = folder.TrimEnd('\\', '/');
+
                 // continue shredding, by renaming folder with an alphanumeric name
 
                 string alphaNumericChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
@@ -850,8 +864,7 @@ namespace Evrelix
 
                 for (int i = 0; i < renameSteps; i++)
                 {
-                    // Only the last path segment is rewritten, and dots are kept; a path ending in
-                    // a backslash keeps its full name each pass.
+                    // Only the last path segment is rewritten, and dots are kept.
                     for (int j = folder.Length - 1; j >= 0; j--)
                     {
                         if (folder[j] == '\\' || folder[j] == '/')
@@ -873,8 +886,6 @@ namespace Evrelix
                         }
                     }
 
-                    // Only the folder name is changed; the files inside are not overwritten before
-                    // the recursive delete.
                     Directory.Move(folder, suffix.ToString());
 
                     folder = suffix.ToString();

@@ -638,6 +638,7 @@ namespace Evrelix
 				if (webResponse != null)
 				{
 					statusCode = webResponse.StatusCode;
+					responseUri = webResponse.ResponseUri.AbsoluteUri;
 					webResponse.Close();
 					webResponse = null;
 				}
@@ -836,9 +837,8 @@ namespace Evrelix
 						}
 					}
 
-					// add page to output if the link's depth doesn't exceed maxDepth or if it starts with the matching path
-					if ((currentHeight <= maxDepth && pageLink.StartsWith(Net.GetUrlPath(uri), StringComparison.InvariantCultureIgnoreCase))
-						|| pageLink.StartsWith(uriPath, StringComparison.InvariantCultureIgnoreCase))
+					// add page to output if maxDepth is disabled or the link's depth below its matching path doesn't exceed it
+					if (maxDepth == 0 || currentHeight <= maxDepth)
 					{
 						pageLinks[linkIndex] = pageLink;
 					}
@@ -3136,15 +3136,18 @@ namespace Evrelix
 						attributeList.Add("INVNUM", request.InvoiceID);
 					}
 					attributeList.Add("ITEMAMT", request.ItemAmount.ToString("N"));
-					// Line items are numbered from 0 in array order. Each item sends five L_
-					// fields, including tax.
+					// Line items are numbered from 0 in array order. Each item sends up to five L_
+					// fields, including tax; L_NUMBER only when the item has a number.
 					if (request.Items.Length > 0)
 					{
 						for (int itemIndex = 0; itemIndex < request.Items.Length; itemIndex++)
 						{
 							DoExpressCheckoutPaymentRequest.OrderItem item = request.Items[itemIndex];
 							attributeList.Add("L_NAME" + itemIndex.ToString(), item.Name);
-							attributeList.Add("L_NUMBER" + itemIndex.ToString(), item.Number);
+							if (!string.IsNullOrEmpty(item.Number))
+							{
+								attributeList.Add("L_NUMBER" + itemIndex.ToString(), item.Number);
+							}
 							attributeList.Add("L_QTY" + itemIndex.ToString(), item.Quantity.ToString());
 							attributeList.Add("L_AMT" + itemIndex.ToString(), item.Amount.ToString("N"));
 							attributeList.Add("L_TAXAMT" + itemIndex.ToString(), item.TaxAmount.ToString("N"));
@@ -3378,7 +3381,7 @@ namespace Evrelix
 					/// Gets or sets a list of items to include in the purchase.
 					/// </summary>
 					public OrderItem[] Items  { get { return _items; } set { _items = value; } }
-					private OrderItem[] _items;
+					private OrderItem[] _items = new OrderItem[0];
 
 					/// <summary>
 					/// Gets or sets an optional URL for receiving Instant Payment Notification (IPN) about this transaction.
