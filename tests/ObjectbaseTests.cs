@@ -257,18 +257,20 @@ namespace Evrelix.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void WriteBetweenCompactCalls(bool grow)
+        [InlineData(false, 4u)]
+        [InlineData(true, 4u)]
+        [InlineData(false, 2u)]
+        public void WriteBetweenCompactCalls(bool grow, UInt32 key)
         {
             string file = NewStore();
             Objectbase store = Open(file);
             string big = new string('c', 440000);
             Batch(store, null, "1", big, big, big, big, big);
             Batch(store, () => Assert.True(store.RemoveObject(1)));
-            // The first call moves keys 2 to 4 and stops, the last compacted key being 4.
+            // The first call moves keys 2 to 4 and stops, the last compacted key being 4; the batch
+            // then removes or moves that object, or one before it.
             store.Compact();
-            Batch(store, () => Assert.True(grow ? store.UpdateObject(4, new Note(big + "4").Serialize()) : store.RemoveObject(4)));
+            Batch(store, () => Assert.True(grow ? store.UpdateObject(key, new Note(big + "4").Serialize()) : store.RemoveObject(key)));
 
             CompactAll(store);
             Assert.Equal(0u, store.DeletedCount);

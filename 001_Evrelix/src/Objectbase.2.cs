@@ -671,8 +671,9 @@ namespace Evrelix {
                 _journalTempHeader.HighestKey = 0;
               }
 
-              // A resumed compaction must start from an object that still stands compacted.
-              if (key == _journalTempHeader.LastCompactedKey) {
+              // A resumed compaction must start from an object that still stands compacted, so
+              // removing the last compacted object, or one before it, steps back past it.
+              if (_journalTempHeader.LastCompactedKey > 0 && currentEntry.Position <= _journalEntries[_journalTempHeader.LastCompactedKey].Position) {
                 _journalTempHeader.LastCompactedKey = currentEntry.PreviousKey;
               }
 
@@ -798,8 +799,9 @@ namespace Evrelix {
                   lastEntry.NextKey = entry.Key;
                   _journalEntries[lastEntry.Key] = lastEntry;
                   _journalTempHeader.LinkedKeyEnd = entry.Key;
-                  // A resumed compaction must start from an object that still stands compacted.
-                  if (_journalTempHeader.LastCompactedKey == entry.Key) {
+                  // A resumed compaction must start from an object that still stands compacted, so
+                  // moving the last compacted object, or one before it, steps back past it.
+                  if (_journalTempHeader.LastCompactedKey > 0 && entry.Position <= _journalEntries[_journalTempHeader.LastCompactedKey].Position) {
                     _journalTempHeader.LastCompactedKey = entry.PreviousKey;
                   }
                   // The old slot is left behind for compaction to reclaim.

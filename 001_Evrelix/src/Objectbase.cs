@@ -340,7 +340,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 
                 if ( currentKey == 0 ) { currentKey = _journalTempHeader.LinkedKeyStart; }
                 // A resumed pass starts where the last compacted object already stands; a write that
-                // removes or moves that object steps LastCompactedKey back to its previous key.
+                // removes or moves that object, or one before it, steps LastCompactedKey back.
                 else { prevEOFPosition = GetObjectInfo( currentKey ).Position; }
                 // At most 10000 keys are visited per pass, which bounds the time the write lock is
                 // held.
