@@ -252,6 +252,10 @@ namespace Evrelix.Tests
             CompactAll(store);
             Assert.Equal(0u, store.DeletedCount);
             Assert.Equal(0L, new FileInfo(file).Length);
+            Assert.True(store.EnterReadLock());
+            Assert.Empty(store.GetFirstObject());
+            Assert.Empty(store.GetLastObject());
+            store.ExitReadLock();
             Assert.Equal(new UInt32[] { 4 }, Batch(store, null, "new").ToArray());
             Assert.Equal("new", Get(store, 4));
         }
@@ -313,6 +317,9 @@ namespace Evrelix.Tests
             File.Copy(saved + ".9obe", file, true);
             File.Copy(saved + ".indx", file.Replace(".9obe", ".indx"), true);
             byte[] journal = File.ReadAllBytes(saved + ".jrnl");
+            // The journal is cut to what the batch wrote, and its header records that length.
+            Assert.Equal((UInt32)journal.Length, BitConverter.ToUInt32(journal, 0));
+            Assert.True(journal.Length < 1000000);
             if (!complete) Array.Resize(ref journal, journal.Length - 10);
             File.WriteAllBytes(file.Replace(".9obe", ".jrnl"), journal);
 
@@ -321,6 +328,37 @@ namespace Evrelix.Tests
             Assert.Equal(complete ? 2u : 1u, store.ActiveCount);
             Assert.Equal(complete ? "KEPT" : "kept", Get(store, 1));
             if (complete) Assert.Equal("journaled", Get(store, 2));
+        }
+
+        [Fact]
+        public void AWriteThatFailsCanBeTriedAgain()
+        {
+            string file = NewStore();
+            Objectbase store = Open(file);
+            Batch(store, null, "1", "2");
+            Batch(store, () => Assert.True(store.RemoveObject(1)));
+
+            // While another handle holds the data file, a compaction pass fails and its journal goes.
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.ThrowsAny<Exception>(() => store.Compact());
+            }
+            CompactAll(store);
+            Assert.Equal("2", Get(store, 2));
+
+            // A replay that fails keeps its journal, and the next open replays it.
+            Assert.True(store.EnterWriteLock());
+            store.CreateJournal();
+            store.AddObject(new Note("3").Serialize());
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.ThrowsAny<Exception>(() => store.CloseJournal());
+            }
+            store.ExitWriteLock();
+            Assert.True(File.Exists(file.Replace(".9obe", ".jrnl")));
+            store = Open(file);
+            Assert.Equal("3", Get(store, 3));
+            Assert.Equal("2", Get(store, 2));
         }
     }
 }

@@ -133,6 +133,9 @@ namespace Evrelix {
 
 
           public Byte[] GetFirstObject() {
+            if (_header.LowestKey == 0)
+              return new Byte[0];
+
             return this.GetObject(_header.LowestKey);
           }
 
@@ -225,6 +228,9 @@ namespace Evrelix {
 
 
           public Byte[] GetLastObject() {
+            if (_header.HighestKey == 0)
+              return new Byte[0];
+
             return this.GetObject(_header.HighestKey);
           }
 
@@ -433,9 +439,9 @@ namespace Evrelix {
 
 
           /// <summary>
-          /// Replays a complete journal into the index and data files, then always deletes the
-          /// journal in the finally block. That delete runs even when replay returns early or
-          /// fails.
+          /// Replays a complete journal into the index and data files, then deletes the journal in
+          /// the finally block, also when replay returns early. A replay that fails keeps the
+          /// journal, so that the next open replays it again.
           /// </summary>
           private Boolean ProcessJournal() {
             if (!File.Exists(_filenameJournal)) {
@@ -447,6 +453,7 @@ namespace Evrelix {
             BinaryWriter writerIndex = null;
             BinaryReader readerJournal = null;
             Int64 journalLength = 0;
+            Boolean failed = false;
 
             try {
               _fsJournal = new FileStream(_filenameJournal, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -531,6 +538,7 @@ namespace Evrelix {
               _filesizeObjectbase = (UInt32)fsObjectbase.Length;
             }
             catch (Exception ex) {
+              failed = true;
               throw ex;
             }
             finally {
@@ -562,7 +570,10 @@ namespace Evrelix {
               }
 
               _journalCommandsCount = 0;
-              File.Delete(_filenameJournal);
+
+              if (!failed) {
+                File.Delete(_filenameJournal);
+              }
             }
 
             return true;
@@ -768,7 +779,7 @@ namespace Evrelix {
                 // 150 and 2000 bytes reserves 2200.
                 length = Convert.ToUInt32(Math.Max(bytes.Length * 1.1, bytes.Length + 100));
 
-                if (_filesizeObjectbase + length > UInt32.MaxValue) {
+                if ((UInt64)_filesizeObjectbase + length > UInt32.MaxValue) {
                   return result;
                 }
 

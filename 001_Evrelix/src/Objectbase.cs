@@ -237,9 +237,10 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
             _journalEntries.Serialize( _journalWriter );
 
             // Update header
+            // The stream was pre-sized larger in CreateJournal, so it is cut to the real number of
+            // bytes written, and this length marks where valid content ends.
+            _journalWriter.BaseStream.SetLength( _journalWriter.BaseStream.Position );
             _journalWriter.BaseStream.Seek( 0, SeekOrigin.Begin );
-            // This length is the real number of bytes written. The stream was pre-sized larger in
-            // CreateJournal, so this value marks where valid content ends.
             _journalWriter.Write( (UInt32)_journalWriter.BaseStream.Length );    // File Length
             _journalWriter.Write( _journalCommandsCount );                      // Commands Count
 
@@ -288,6 +289,15 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
                     CloseJournal();
                 }
                 catch ( Exception ex ) {
+                    // A pass that fails before its journal is closed applied nothing, so the
+                    // journal goes and the next batch can create its own.
+                    if ( _fsJournal != null ) {
+                        _fsJournal.Close();
+                        _fsJournal.Dispose();
+                        _fsJournal = null;
+                        _journalWriter = null;
+                        File.Delete( _filenameJournal );
+                    }
                     throw ex;
                 }
                 finally {

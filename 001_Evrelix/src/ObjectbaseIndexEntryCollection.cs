@@ -67,20 +67,15 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 
         public Boolean Exists( UInt32 key ) {
             Boolean result = false;
-            // When the collection is empty this returns false without asking the parent, so keys
-            // that exist only on disk are not found.
-            if ( key == 0 || _list.Count == 0 ) { return result; }
+            if ( key == 0 ) { return result; }
             result = _list.ContainsKey( key );
             if ( !result ) { result = _parent.Exists( key ); }
             return result;
         }
 
-        /// <summary>
-        /// Returns 0 at once when the collection is empty, whatever is on disk.
-        /// </summary>
         public UInt32 GetNextKey( UInt32 key ) {
             UInt32 result = 0;
-            if ( key == 0 || _list.Count == 0 ) { return result; }
+            if ( key == 0 ) { return result; }
 
             Boolean found = false;
             while ( !found ) {
@@ -98,7 +93,7 @@ namespace Evrelix { public partial class IO { public partial class Storage { pub
 
         public UInt32 GetPreviousKey( UInt32 key ) {
             UInt32 result = 0;
-            if ( key == 0 || _list.Count == 0 ) { return result; }
+            if ( key == 0 ) { return result; }
 
             Boolean found = false;
             while ( !found ) {
