@@ -101,6 +101,8 @@ namespace Evrelix.Tests
             Assert.Equal(CompressionOption.Maximum, info.CompressionOption);
             Assert.True(volume.Contains("/secret/sealed.bin"));
             Assert.False(volume.Contains("/secret/none.bin"));
+            Assert.Equal("/file.txt", Kymera.ConvertFilenameToKiri("file.txt"));
+            Assert.Equal("/docs/file.txt", Kymera.ConvertFilenameToKiri("C:\\docs\\file.txt"));
             volume.Close();
         }
 
@@ -156,7 +158,11 @@ namespace Evrelix.Tests
             volume.Clear();
             Assert.Equal(0, volume.ResourcesCount);
             volume.Close();
-            Assert.Equal(0, Open(path).ResourcesCount);
+            volume = Open(path);
+            Assert.Equal(0, volume.ResourcesCount);
+            Assert.True(volume.FolderExists("/"));
+            Assert.True(volume.CreateFolder("/again/", false));
+            volume.Close();
         }
 
         [Fact]
@@ -222,6 +228,13 @@ namespace Evrelix.Tests
             Assert.Equal(Status.PasswordFailure, volume.MethodStatus.Status);
             Assert.False(volume.RemoveResources(new[] { "/secret/sealed.bin" }));
             Assert.Equal(Status.PasswordFailure, volume.MethodStatus.Status);
+            // Renaming its folder moves it, and removing a resource it depends on removes it too.
+            Assert.False(volume.RenameFolder("/secret/", "/open/"));
+            Assert.Equal(Status.PasswordFailure, volume.MethodStatus.Status);
+            volume.DependencyGroups.Add("pair", new[] { "/docs/plain.bin", "/secret/sealed.bin" });
+            Assert.False(volume.RemoveResources(new[] { "/docs/plain.bin" }));
+            Assert.Equal(Status.PasswordFailure, volume.MethodStatus.Status);
+            Assert.True(volume.Contains("/secret/sealed.bin"));
             volume.Passwords.Add("/secret/sealed.bin", "wrong");
             Assert.False(volume.ExtractResource("/secret/sealed.bin", new MemoryStream()));
 
@@ -261,6 +274,7 @@ namespace Evrelix.Tests
             Assert.Equal(new[] { "/docs/plain.bin" }, volume.IntegrityCheck());
             Assert.False(volume.IntegrityCheck("/docs/plain.bin"));
             Assert.True(volume.IntegrityCheck("/docs/packed.bin"));
+            Assert.False(volume.IntegrityCheck("/docs/none.bin"));
             volume.Close();
         }
 

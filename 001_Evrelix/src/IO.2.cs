@@ -543,8 +543,9 @@ namespace Evrelix {
 						this._aliases.Clear();
 						this._dependencyGroups.Clear();
 						this._folders.Clear();
-						// The root folder is cleared along with everything else, so folders made
-						// afterwards begin without a "/" entry.
+						// The root folder "/" is made anew, as a new volume starts with it.
+						FolderInfo rootFolder = new FolderInfo("/", false, DateTime.Now, DateTime.Now);
+						this._folders.Add(rootFolder.Kiri, rootFolder);
 						this._resources.Clear();
 						WriteVolume();
 					}

@@ -39,7 +39,7 @@ namespace Evrelix
 
 					if(!filename.StartsWith("/"))
 					{
-						filename = filename.Substring(filename.IndexOf('/'));
+						filename = "/" + filename.Substring(filename.IndexOf('/') + 1);
 					}
 
 					StringBuilder builder = new StringBuilder();

@@ -688,7 +688,8 @@ namespace Evrelix
                         }
                         catch
                         {
-
+                            // A read that fails checks nothing, so it is not reported as intact.
+                            throw;
                         }
                         finally
                         {
@@ -714,7 +715,7 @@ namespace Evrelix
 
                         bool result = true;
                         // An empty volume reports true. Any exception below, including a kiri that
-                        // is not in the volume, also leaves the result true.
+                        // is not in the volume, makes the result false.
                         if (_resources.Count == 0)
                         {
                             return result;
@@ -767,7 +768,7 @@ namespace Evrelix
                         }
                         catch
                         {
-
+                            result = false;
                         }
                         finally
                         {
@@ -1135,6 +1136,17 @@ namespace Evrelix
                             toClean.AddRange(_dependencyGroups.GetDependencies(kiris[i]));
                         }
 
+                        // The dependencies go too, so each must pass the same role security test.
+                        foreach (string kiri in toClean)
+                        {
+                            if (!_roles.CanRemoveResource(kiri) && (!_passwords.Contains(kiri) || !_roles.ValidateResource(kiri, _passwords[kiri])))
+                            {
+                                _methodStatus.Source = kiri;
+                                _methodStatus.Status = MethodStatusResult.PasswordFailure;
+                                return result;
+                            }
+                        }
+
                         foreach (string kiri in toClean)
                         {
                             RemoveResourceFromLists(kiri);
@@ -1175,6 +1187,18 @@ namespace Evrelix
                         if (_folders.ContainsKey(newKiri))
                         {
                             return false;
+                        }
+
+                        // Role security test, as MoveResource makes it, for every resource the
+                        // rename moves.
+                        foreach (string res in _resources.Keys)
+                        {
+                            if (res.StartsWith(kiri) && !_roles.CanUpdateResource(res) && (!_passwords.Contains(res) || !_roles.ValidateResource(res, _passwords[res])))
+                            {
+                                _methodStatus.Source = res;
+                                _methodStatus.Status = MethodStatusResult.PasswordFailure;
+                                return false;
+                            }
                         }
 
                         List<string> mem = new List<string>();
@@ -1227,15 +1251,13 @@ namespace Evrelix
                         {
                             // Resources under the folder are re-keyed through the same path as
                             // MoveResource, which also updates aliases, roles and dependency
-                            // groups. No permission check is made here.
+                            // groups; their permission was checked above.
                             this.UpdateResourceInLists(res, newKiri + res.Substring(kiri.Length));
                         }
 
                         mem = null;
-                        // The write result is ignored, and true is returned once the lists are
-                        // updated.
-                        WriteVolume();
-                        return true;
+                        // The result reflects whether the catalog was written.
+                        return WriteVolume();
                     }
 
                     private string Serialize()

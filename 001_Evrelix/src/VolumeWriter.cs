@@ -104,11 +104,11 @@ namespace Evrelix
                             // and Close.
                             _writer.WriteStartElement("Resources");
                         }
-                        catch
+                        catch (Exception ex)
                         {
                             // Any failure while creating or starting the document is reported as
-                            // an IOException naming the file.
-                            throw new IOException("Unable to create output file '" + _filename + "'.");
+                            // an IOException naming the file, with the failure as its inner exception.
+                            throw new IOException("Unable to create output file '" + _filename + "'.", ex);
                         }
                     }
 
