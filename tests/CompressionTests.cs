@@ -86,6 +86,8 @@ namespace Evrelix.Tests
             using (FileStream input = File.OpenRead(Path.Combine(folder, "in.bin")))
             using (FileStream output = File.Create(Path.Combine(folder, "in.lzma")))
             {
+                // An input already partly read is still compressed whole.
+                input.ReadByte();
                 Lzma.CompressFileStream(input, output, CompressionOption.Fast);
             }
             using (FileStream input = File.OpenRead(Path.Combine(folder, "in.lzma")))

@@ -10,7 +10,7 @@ namespace Evrelix.Tests
     /// <summary>
     /// A small web site on 127.0.0.1 for the download tests: fixed pages and files, and /echo,
     /// which answers with the method, the query and the body it was sent, and /moved, which
-    /// redirects to page.html.
+    /// redirects to page.html. Files under /chunked/ are sent without a length.
     /// </summary>
     internal sealed class LocalSite : IDisposable
     {
@@ -65,7 +65,8 @@ namespace Evrelix.Tests
 
                 try
                 {
-                    context.Response.ContentLength64 = body.Length;
+                    if (path.StartsWith("/chunked/")) context.Response.SendChunked = true;
+                    else context.Response.ContentLength64 = body.Length;
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }

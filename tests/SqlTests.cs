@@ -119,9 +119,9 @@ namespace Evrelix.Tests
         [Fact]
         public void RunABatchFile()
         {
-            string file = TestFiles.Write("build.sql", "CREATE TABLE Objects (ID int)\r\nGO\r\nCREATE PROCEDURE ListObjects AS\r\nSELECT ID FROM Objects\r\nGO\r\nnever sent\r\n");
+            string file = TestFiles.Write("build.sql", "CREATE TABLE Objects (ID int)\r\nGO\r\nCREATE PROCEDURE ListObjects AS\r\nSELECT ID FROM Objects\r\nGO\r\nSELECT 1\r\n");
             Assert.True(Sql.ExecuteBatchFile(file, _server.ConnectionString));
-            Assert.Equal(new[] { "CREATE TABLE Objects (ID int)" + Environment.NewLine, "CREATE PROCEDURE ListObjects AS" + Environment.NewLine + "SELECT ID FROM Objects" + Environment.NewLine }, _server.Batches.ToArray());
+            Assert.Equal(new[] { "CREATE TABLE Objects (ID int)" + Environment.NewLine, "CREATE PROCEDURE ListObjects AS" + Environment.NewLine + "SELECT ID FROM Objects" + Environment.NewLine, "SELECT 1" + Environment.NewLine }, _server.Batches.ToArray());
         }
 
         [Fact]

@@ -132,12 +132,20 @@ namespace Evrelix
                             string line;
                             StringBuilder builder = new StringBuilder();
 
-                            while ((line = reader.ReadLine()) != null)
+                            while ((line = reader.ReadLine()) != null || builder.Length > 0)
                             {
                                 // Only a line that is exactly "GO" ends a batch, with no trimming
-                                // or case folding. Text after the last GO is never executed.
-                                if (line == "GO")
+                                // or case folding. The end of the file ends the last batch too.
+                                if (line == "GO" || line == null)
                                 {
+                                    // A batch with no text, as before a leading GO or between two
+                                    // GO lines, is skipped.
+                                    if (builder.ToString().Trim().Length == 0)
+                                    {
+                                        builder.Remove(0, builder.Length);
+                                        continue;
+                                    }
+
                                     SqlCommand command = CreateCommand(CommandType.Text, builder.ToString(), connectionString);
                                     int returnValue = 0;
 
@@ -265,10 +273,11 @@ namespace Evrelix
                         // no rows the outputs stay as empty arrays.
                         while (reader.Read())
                         {
-                            byteArray = (byte[])reader.GetValue(0);
+                            // A NULL column reads as an empty array.
+                            byteArray = reader.IsDBNull(0) ? new byte[0] : (byte[])reader.GetValue(0);
 
                             if (reader.FieldCount > 1)
-                                byteArrayHash = (byte[])reader.GetValue(1);
+                                byteArrayHash = reader.IsDBNull(1) ? new byte[0] : (byte[])reader.GetValue(1);
                         }
 
                         reader.Close();
@@ -431,7 +440,9 @@ namespace Evrelix
                     }
                     catch
                     {
-                        t.Rollback();
+                        // An error that already ended the transaction leaves nothing to roll back.
+                        if (t.Connection != null)
+                            t.Rollback();
                         throw;
                     }
                     finally

@@ -357,8 +357,8 @@ namespace Evrelix
 
                         Encoder encoder = new Encoder();
                         encoder.SetCoderProperties(propIDs, properties);
-                        // Compression starts at the input's current Position because the stream is
-                        // not rewound here.
+                        // The whole input is compressed, so it is rewound whatever its Position.
+                        inputFileStream.Seek(0, SeekOrigin.Begin);
                         encoder.WriteCoderProperties(outputFileStream);
 
                         // embed the length (byte positions 5 - 13) into the outputFileStream
@@ -371,8 +371,7 @@ namespace Evrelix
                         }
                         else
                         {
-                            // The header records the full Length even if Position is not zero,
-                            // which makes the header disagree with the data in that case.
+                            // The header records the full Length, which the rewound input holds.
                             outputStreamBytesLeftToCompress = inputFileStream.Length;
                         }
 

@@ -153,7 +153,7 @@ namespace Evrelix
             byte[] bytes = new byte[8192]; // 8 KB
             // The block loop compares length minus this count, so each pass moves exactly one full
             // 8192-byte block until at most one block remains.
-            int bytesTotal = 0;
+            long bytesTotal = 0;
 
             try
             {
@@ -456,9 +456,12 @@ namespace Evrelix
                     inputFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     inputFileStream.Seek(0, SeekOrigin.Begin);
 
-                    // The return value is ignored, so a failed part copy still leaves the join
-                    // reporting success.
-                    CopyBytes(inputFileStream, inputFileStream.Length, outputFileStream, inputFileStream.Length);
+                    // A part that fails to copy fails the join; an empty part has nothing to copy.
+                    if (inputFileStream.Length > 0 && !CopyBytes(inputFileStream, inputFileStream.Length, outputFileStream, inputFileStream.Length))
+                    {
+                        bResult = false;
+                        break;
+                    }
 
                     // Flushing after each part pushes that part's bytes to the file before the
                     // next part opens.
@@ -981,8 +984,8 @@ namespace Evrelix
                 long inputFileLength = inputFileStream.Length;
 
                 // Every pass advances Position by one segment through CopyBytes, which is what
-                // ends the loop.
-                while (inputFileStream.Position < inputFileStream.Length)
+                // ends the loop; a copy that fails ends it too, and fails the split.
+                while (bResult && inputFileStream.Position < inputFileStream.Length)
                 {
                     // create new file
 
@@ -1004,13 +1007,13 @@ namespace Evrelix
                         // A full segment is taken while at least maxSegmentLength bytes remain, so
                         // a 2500-byte file with segments of 1000 gives pieces of 1000, 1000 and
                         // 500.
-                        CopyBytes(inputFileStream, inputFileLength, outputFileStream, maxSegmentLength);
+                        bResult = CopyBytes(inputFileStream, inputFileLength, outputFileStream, maxSegmentLength);
                     }
                     else
                     {
                         // The remainder is passed as a long, which selects the long overload of
                         // CopyBytes.
-                        CopyBytes(inputFileStream, inputFileLength, outputFileStream, inputFileStream.Length - inputFileStream.Position);
+                        bResult = CopyBytes(inputFileStream, inputFileLength, outputFileStream, inputFileStream.Length - inputFileStream.Position);
                     }
 
                     outputFileStream.Flush();

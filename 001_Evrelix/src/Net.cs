@@ -72,9 +72,8 @@ namespace Evrelix
 				// each read of the body stream. Both are in milliseconds.
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				// DefaultCredentials supplies the current Windows user's credentials when the
-				// server asks for authentication.
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				// The current Windows user's credentials are never offered to the server.
+				webRequest.UseDefaultCredentials = false;
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
@@ -134,10 +133,10 @@ namespace Evrelix
 						if (webResponse.ContentLength == -1 && downloadedSize >= maxSize)
 						{
 							// Aborting the request drops the connection so the rest of the body is
-							// not read. The bytes already written stay in the file, and the flow
-							// still reaches returnValue = true.
+							// not read. The download fails, and the catch removes the bytes
+							// already written.
 							webRequest.Abort();
-							break;
+							throw new IOException("'" + uri + "' is larger than maxSize.");
 						}
 						
 						length = webReader.Read(webBuffer, 0, 4096);
@@ -159,6 +158,13 @@ namespace Evrelix
 				// Aborting releases the pending connection so a kept-alive socket is not left
 				// half-read.
 				if (webRequest != null) { webRequest.Abort(); }
+				// A download cut short leaves no partial file at the target path.
+				if (fileStream != null)
+				{
+					fileStream.Close();
+					fileStream = null;
+					File.Delete(filename);
+				}
 			}
 			finally
 			{
@@ -237,7 +243,7 @@ namespace Evrelix
 				webRequest.Referer = uri;
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				webRequest.UseDefaultCredentials = false;
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
@@ -287,7 +293,7 @@ namespace Evrelix
 						if (webResponse.ContentLength == -1 && downloadedSize >= maxSize)
 						{
 							webRequest.Abort();
-							break;
+							throw new IOException("'" + uri + "' is larger than maxSize.");
 						}
 
 						// send the download progress back to the UI as a DownloadProgressInfo object
@@ -313,6 +319,13 @@ namespace Evrelix
 			catch
 			{
 				if (webRequest != null) { webRequest.Abort(); }
+				// A download cut short leaves no partial file at the target path.
+				if (fileStream != null)
+				{
+					fileStream.Close();
+					fileStream = null;
+					File.Delete(filename);
+				}
 			}
 			finally
 			{
@@ -364,7 +377,7 @@ namespace Evrelix
 				webRequest.Referer = uri;
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				webRequest.UseDefaultCredentials = false;
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
@@ -436,7 +449,7 @@ namespace Evrelix
 				webRequest.Referer = uri;
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				webRequest.UseDefaultCredentials = false;
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
@@ -524,7 +537,7 @@ namespace Evrelix
 				webRequest.Referer = uri;
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				webRequest.UseDefaultCredentials = false;
 				webRequest.KeepAlive = true;
 				webRequest.AllowAutoRedirect = allowRedirect;
 
@@ -628,7 +641,7 @@ namespace Evrelix
 				webRequest.Referer = uri;
 				webRequest.Timeout = requestTimeout;
 				webRequest.ReadWriteTimeout = downloadTimeout;
-				webRequest.Credentials = CredentialCache.DefaultCredentials;
+				webRequest.UseDefaultCredentials = false;
 				// KeepAlive is off because only the status line is wanted. The connection is not
 				// kept for reuse after this check.
 				webRequest.KeepAlive = false;
@@ -1062,8 +1075,8 @@ namespace Evrelix
 					// The pair order does not matter to the server. It is kept alphabetical here
 					// for readability.
 					attributeList.Add("CURRENCYCODE", request.CurrencyCode);
-					// The subject sent is always the literal "MassPay".
-					attributeList.Add("EMAILSUBJECT", "MassPay");
+					// The subject sent is the request's, or the literal "MassPay" when it has none.
+					attributeList.Add("EMAILSUBJECT", String.IsNullOrEmpty(request.EmailSubject) ? "MassPay" : request.EmailSubject);
 					attributeList.Add("METHOD", "MassPay");
 					attributeList.Add("PWD", profile.Password);
 					attributeList.Add("RECEIVERTYPE", "EmailAddress");
@@ -1134,6 +1147,10 @@ namespace Evrelix
 						attributeList.Add("AMT", request.Amount.ToString("N"));
 					}
 					attributeList.Add("CURRENCYCODE", request.CurrencyCode);
+					if (!String.IsNullOrEmpty(request.Note))
+					{
+						attributeList.Add("NOTE", request.Note);
+					}
 
 					string url = String.Empty;
 					string response = HttpUtility.UrlDecode(Net.DownloadString(profile.ServerUri, 30000, 60000, true, "", "POST", attributeList, out url));
@@ -1923,8 +1940,8 @@ namespace Evrelix
 							string itemOptionsValue = HeaderValues["L_OPTIONSVALUE" + index.ToString()];
 							int itemQuantity = 0;
 							int.TryParse(HeaderValues["L_QTY" + index.ToString()], out itemQuantity);
-							// OrderItem throws when L_DESCn is empty or longer than 127 ASCII
-							// bytes, so an item without a description fails the whole response.
+							// OrderItem throws when L_DESCn is longer than 127 ASCII bytes; an
+							// item without a description keeps an empty one.
 							OrderItem orderItem = new OrderItem(itemDescription, itemOptionsName, itemOptionsValue, itemNumber, itemQuantity, itemAmount);
 							_items[index] = orderItem;
 						}
@@ -2168,7 +2185,7 @@ namespace Evrelix
 						/// <exception cref="ArgumentException">Thrown if number contains more than 127 ASCII characters.</exception>
 						public OrderItem(string description, string optionName, string optionValue, string number, int quantity, decimal amount)
 						{
-							if (String.IsNullOrEmpty(description)) { throw new ArgumentException("description is null or empty."); }
+							if (description == null) { throw new ArgumentNullException("description"); }
 							// GetByteCount with ASCII counts one byte per character, because
 							// non-ASCII characters are replaced by one "?" each, so the limit is
 							// effectively 127 characters.
