@@ -150,6 +150,30 @@ namespace Evrelix.Tests
         }
 
         [Fact]
+        public void ScanAndSynchronizeCancelledOrRefused()
+        {
+            string root = TestFiles.Folder();
+            string source = MakeSource(root);
+            IO.SynchronizeFolder sync = new IO.SynchronizeFolder();
+            sync.SourcePath = source;
+            sync.DestinationPath = Path.Combine(root, "B");
+            sync.OutputPath = root;
+
+            // Cancelled while scanning, it leaves a well-formed log.
+            sync.ScanProgressEvent += (s, e) => sync.Cancel = true;
+            sync.ScanAndSynchronize();
+            new XmlDocument().Load(sync.ExceptionLogPath);
+            Assert.False(sync.IsBusy);
+
+            // The same folder, once with a trailing separator, is refused once both are normalized.
+            sync = new IO.SynchronizeFolder();
+            sync.SourcePath = source;
+            sync.DestinationPath = source + "\\";
+            sync.OutputPath = root;
+            Assert.Throws<ArgumentException>(() => sync.ScanAndSynchronize());
+        }
+
+        [Fact]
         public void ScanThenSynchronize()
         {
             string root = TestFiles.Folder();

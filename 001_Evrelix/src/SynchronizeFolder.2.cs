@@ -225,7 +225,8 @@ namespace Evrelix
                 }
                 catch
                 {
-                    return;
+                    // A failure reaches the caller, after the finally block cleans up.
+                    throw;
                 }
                 finally
                 {
@@ -241,6 +242,9 @@ namespace Evrelix
 
                     if (exceptionWriter != null)
                     {
+                        // Closing ends any element still open, such as the log root that a
+                        // cancelled scan leaves, so the log stays well-formed.
+                        exceptionWriter.Close();
                         exceptionWriter = null;
                     }
 
@@ -338,6 +342,11 @@ namespace Evrelix
                                 {
                                     // Copying overwrites an existing destination file.
                                     File.Copy(src, dest, true);
+                                }
+                                else
+                                {
+                                    // A source gone since the scan is logged, not counted.
+                                    throw new FileNotFoundException("'" + src + "' not found.");
                                 }
 
                                 _copiedFilesCount++;
