@@ -144,6 +144,12 @@ namespace Evrelix.Tests
             }
 
             Assert.Contains("<out>text</out>", File.ReadAllText(Path.Combine(folder, "out.xml")));
+
+            // A stylesheet that fails to load lets go of the output file all the same.
+            File.WriteAllText(Path.Combine(folder, "bad.xsl"), "not a stylesheet");
+            string failed = Path.Combine(folder, "failed.xml");
+            Assert.ThrowsAny<Exception>(() => Xml.TransformString("<in v=\"x\"/>", Path.Combine(folder, "bad.xsl"), failed, true));
+            File.Open(failed, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
     }
 }

@@ -14,6 +14,9 @@ namespace Evrelix.Tests
             Assert.Equal(new[] { "file001.dat", "file002.dat", "file003.dat" }, list.ToArray());
             Assert.Equal(new[] { "f8.x", "f9.x", "f10.x" }, Text.ParseStringSequence("f[8-10].x", true, true).ToArray());
             Assert.Equal(new[] { "plain.x" }, Text.ParseStringSequence("plain.x", true, true).ToArray());
+            // A descending range is no sequence: only its brackets, and the hyphen when asked, go.
+            Assert.Equal(new[] { "a5-1b" }, Text.ParseStringSequence("a[5-1]b", true, false).ToArray());
+            Assert.Equal(new[] { "a51b" }, Text.ParseStringSequence("a[5-1]b", true, true).ToArray());
         }
 
         [Fact]
@@ -83,7 +86,7 @@ namespace Evrelix.Tests
                 "<Creator>me</Creator><Rights>all <b>rights</b></Rights>",
                 "<Template>%who% likes %what%.</Template>",
                 "<Substitution id=\"who\" textGroup=\"people\" minSelect=\"1\" maxSelect=\"1\"/>",
-                "<Substitution id=\"what\" textGroup=\"things\" minSelect=\"2\" maxSelect=\"2\"/>",
+                "<Substitution id=\"what\" textGroup=\"things\" minSelect=\"2\"/>",
                 "<Data><Text group=\"people\" id=\"1\">Ann</Text><Text group=\"things\" id=\"1\">tea</Text><Text group=\"things\" id=\"2\">cake</Text></Data>",
                 "</TemplatedText>" });
             Text.TemplatedTextGenerator generator = new Text.TemplatedTextGenerator(TestFiles.Write("template.xml", xml));

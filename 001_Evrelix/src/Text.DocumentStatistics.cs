@@ -908,9 +908,8 @@ namespace Evrelix
             /// <returns>The word frequencies.</returns>
             public string GetWordsFrequency()
             {
-                // The builder is capped at one million characters, and appending beyond that cap
-                // throws.
-                StringBuilder sb = new StringBuilder(8000, 1000000);
+                // The builder grows with the number of distinct words.
+                StringBuilder sb = new StringBuilder(8000);
                 XmlWriter writer = XmlWriter.Create(sb, _xmlWriterSettings);
 
                 SortByFrequency(writer, _wordsDictionary, "WordsFrequency", "Word");
@@ -998,7 +997,7 @@ namespace Evrelix
 
                     for (i = 0; i < sortRef.Count; ++i)
                     {
-                        sortFrequency = sortRef[i].ToString().Split('|');
+                        sortFrequency = sortRef[i].ToString().Split(new char[] { '|' }, 2);
                         writer.WriteStartElement(tagName);
                         // The integer round-trip strips the zero padding added for sorting.
                         writer.WriteAttributeString("occurrences", System.Convert.ToInt32(sortFrequency[0]).ToString());
@@ -1120,14 +1119,15 @@ namespace Evrelix
 
                     _ignoreCase = ignoreCase;
 
-                    this.Consonants = null;
-                    this.IgnoreAny = null;
-                    this.IgnorePrefix = null;
-                    this.IgnoreSuffix = null;
-                    this.Numbers = null;
-                    this.NumbersSyllables = null;
-                    this.Terminators = null;
-                    this.Vowels = null;
+                    // A list the file does not size stays empty.
+                    this.Consonants = new string[0];
+                    this.IgnoreAny = new string[0];
+                    this.IgnorePrefix = new string[0];
+                    this.IgnoreSuffix = new string[0];
+                    this.Numbers = new string[0];
+                    this.NumbersSyllables = new int[0];
+                    this.Terminators = new string[0];
+                    this.Vowels = new string[0];
 
                     int consonantCount = 0;
                     int ignoreAnyCount = 0;

@@ -166,14 +166,14 @@ namespace Evrelix
 
                             if (!string.IsNullOrEmpty(attribMinSelect))
                             {
-                                // A missing or non-numeric minSelect leaves it at 0, and the same
-                                // holds for maxSelect below.
+                                // A missing or non-numeric minSelect leaves it at 0; a missing
+                                // maxSelect below takes minSelect, and a non-numeric one is 0.
                                 int.TryParse(attribMinSelect, out minSelect);
                             }
 
                             attribMinSelect = reader.GetAttribute("maxSelect");
 
-                            int maxSelect = 0;
+                            int maxSelect = minSelect;
 
                             if (!string.IsNullOrEmpty(attribMinSelect))
                             {

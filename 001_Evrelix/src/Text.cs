@@ -245,7 +245,7 @@ namespace Evrelix
                 {
                     if (bracketEnd > hyphenStart && hyphenStart > bracketStart && bracketStart >= 0)
                     {
-                        text = text.Remove(bracketStart, bracketEnd - bracketStart - 1);
+                        text = text.Remove(bracketStart, 1);
                     }
 
                     text = text.Replace("[", string.Empty).Replace("]", string.Empty);

@@ -133,6 +133,10 @@ namespace Evrelix {
 					srcSettings = null;
 					sourceXml = null;
 					outSettings = null;
+					// A transform that failed still lets go of the output file.
+					if(outWriter != null) {
+						outWriter.Close();
+					}
 					outWriter = null;
 				}
 			}
