@@ -59,7 +59,7 @@ namespace Evrelix.Tests
 
         private static DownloadOptionsInfo Options(string folder, long minSize, long maxSize, int throttleFiles = 0, int throttleInterval = 0)
         {
-            return new DownloadOptionsInfo("jpg|png", string.Empty, folder + Path.DirectorySeparatorChar, 2, 0, maxSize, minSize, false, "html", string.Empty, false, 5000, 5000, string.Empty, 0, throttleFiles, throttleInterval);
+            return new DownloadOptionsInfo("jpg|png", string.Empty, folder, 2, 0, maxSize, minSize, false, "html", string.Empty, false, 5000, 5000, string.Empty, 0, throttleFiles, throttleInterval);
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Evrelix.Tests
             using (MainForm form = Open())
             {
                 Assert.Equal(new List<string> { "http://h/a.html", "http://h/b.html" }, Queue(form));
-                Assert.Equal("/tmp/saved" + Path.DirectorySeparatorChar, Downloader(form).Options.LocalStoragePath);
+                Assert.Equal("/tmp/saved", Downloader(form).Options.LocalStoragePath);
                 Assert.Equal(20, Downloader(form).Options.MaximumFileSize);
             }
         }
@@ -197,6 +197,26 @@ namespace Evrelix.Tests
                 Assert.Contains(DownloadState.Downloading, states);
                 Assert.Equal(DownloadState.Inactive, Downloader(form).CurrentDownloadState);
                 Assert.StartsWith("Inactive", Find<Label>(form, "labelStatus").Text);
+            }
+        }
+
+        [Fact]
+        public void ACrawlThatFailsLeavesTheDownloaderFree()
+        {
+            using (LocalSite site = new LocalSite(80))
+            using (MainForm form = Open())
+            {
+                // A page link that no URI can hold stops the crawl.
+                site.Add("broken/index.html", "<html><a href=\"https://[broken/p.html\">p</a></html>");
+                Downloader(form).Options = Options(TestFiles.Folder(), 1000, 5000);
+                Find<TextBox>(form, "textBoxUrls").Text = site.Root + "broken/index.html";
+                Click(form, "buttonAdd");
+
+                Click(form, "buttonStart");
+
+                Assert.Equal(DownloadState.Inactive, Downloader(form).CurrentDownloadState);
+                Click(form, "buttonClear");
+                Assert.Empty(Queue(form));
             }
         }
 

@@ -339,6 +339,8 @@ namespace GalleryDownloader {
                     this.OnApplicationUpdate(new EventArgs());
                 }
             }  catch {
+                // A crawl that fails ends here, and the downloader is free again.
+                this.CurrentDownloadState = DownloadState.Inactive;
                 return;
             }
 
@@ -373,7 +375,7 @@ namespace GalleryDownloader {
                     string url = _urlsList[i];
 
                     //Convert url to save path
-                    string localFile = url.Replace(@"http://", _options.LocalStoragePath);
+                    string localFile = _options.LocalStoragePath.TrimEnd('\\', '/') + @"\" + url.Substring(url.IndexOf("://") + 3);
                     localFile = localFile.Replace(@"/", @"\");
 
                     if (File.Exists(localFile)) {
@@ -429,7 +431,7 @@ namespace GalleryDownloader {
                     string url = _urlsList[0];
 
                     //Convert url to save path
-                    string localFile = url.Replace(@"http://", _options.LocalStoragePath);
+                    string localFile = _options.LocalStoragePath.TrimEnd('\\', '/') + @"\" + url.Substring(url.IndexOf("://") + 3);
                     localFile = localFile.Replace(@"/", @"\");
 
                     //Begin the file download
