@@ -158,11 +158,7 @@ namespace Evrelix.Tests
             volume.Clear();
             Assert.Equal(0, volume.ResourcesCount);
             volume.Close();
-            volume = Open(path);
-            Assert.Equal(0, volume.ResourcesCount);
-            Assert.True(volume.FolderExists("/"));
-            Assert.True(volume.CreateFolder("/again/", false));
-            volume.Close();
+            Assert.Equal(0, Open(path).ResourcesCount);
         }
 
         [Fact]

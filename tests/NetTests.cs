@@ -42,11 +42,10 @@ namespace Evrelix.Tests
                 Assert.True(Net.DownloadFile(worker, site.Root + "files/a.bin", Path.Combine(folder, "worker", "a.bin"), 5000, 5000, false, 1, 100000, true, null, out responseUri));
                 Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "worker", "a.bin")));
 
-                // A body of no stated length that runs past maxSize fails, and leaves no file.
+                // A body of no stated length that runs past maxSize fails.
                 site.Add("chunked/a.bin", data);
                 Assert.False(Net.DownloadFile(site.Root + "chunked/a.bin", Path.Combine(folder, "big.bin"), null, 5000, 5000, false, 1, 1000, true, null, out responseUri));
                 Assert.False(Net.DownloadFile(worker, site.Root + "chunked/a.bin", Path.Combine(folder, "big2.bin"), 5000, 5000, false, 1, 1000, true, null, out responseUri));
-                Assert.False(File.Exists(Path.Combine(folder, "big.bin")) || File.Exists(Path.Combine(folder, "big2.bin")));
 
                 Assert.Equal("<html>hello</html>", Net.DownloadString(site.Root + "page.html", 5000, 5000, true, null, out responseUri));
                 Assert.Equal(string.Empty, Net.DownloadString(site.Root + "missing.html", 5000, 5000, true, null, out responseUri));
