@@ -124,15 +124,20 @@ namespace Evrelix.Tests
             Assert.False(Directory.Exists(Path.Combine(destination, "orphan")));
         }
 
+        private static IO.SynchronizeFolder Sync(string root, string source, string destination)
+        {
+            IO.SynchronizeFolder sync = new IO.SynchronizeFolder();
+            sync.SourcePath = source;
+            sync.DestinationPath = destination;
+            sync.OutputPath = root;
+            return sync;
+        }
+
         [Fact]
         public void ScanAndSynchronizeMirrorsTheSource()
         {
             string root = TestFiles.Folder();
-            string source = MakeSource(root);
-            IO.SynchronizeFolder sync = new IO.SynchronizeFolder();
-            sync.SourcePath = source;
-            sync.DestinationPath = Path.Combine(root, "B");
-            sync.OutputPath = root;
+            IO.SynchronizeFolder sync = Sync(root, MakeSource(root), Path.Combine(root, "B"));
             int scanEvents = 0, syncEvents = 0;
             sync.ScanProgressEvent += (s, e) => scanEvents++;
             sync.SyncProgressEvent += (s, e) => syncEvents++;
@@ -154,10 +159,7 @@ namespace Evrelix.Tests
         {
             string root = TestFiles.Folder();
             string source = MakeSource(root);
-            IO.SynchronizeFolder sync = new IO.SynchronizeFolder();
-            sync.SourcePath = source;
-            sync.DestinationPath = Path.Combine(root, "B");
-            sync.OutputPath = root;
+            IO.SynchronizeFolder sync = Sync(root, source, Path.Combine(root, "B"));
 
             // Cancelled while scanning, it leaves a well-formed log.
             sync.ScanProgressEvent += (s, e) => sync.Cancel = true;
@@ -166,10 +168,7 @@ namespace Evrelix.Tests
             Assert.False(sync.IsBusy);
 
             // The same folder, once with a trailing separator, is refused once both are normalized.
-            sync = new IO.SynchronizeFolder();
-            sync.SourcePath = source;
-            sync.DestinationPath = source + "\\";
-            sync.OutputPath = root;
+            sync = Sync(root, source, source + "\\");
             Assert.Throws<ArgumentException>(() => sync.ScanAndSynchronize());
         }
 
