@@ -137,14 +137,14 @@ namespace Evrelix
 
                     object[] properties =
 				    {
-					    (Int32)(1),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(2),
-					    (Int32)(273),
-					    ("bt2"),
-					    (false)
+					    1,
+					    0,
+					    0,
+					    0,
+					    2,
+					    273,
+					    "bt2",
+					    false
 				    };
 
                     // set dictionary size based on compression option
@@ -153,19 +153,19 @@ namespace Evrelix
                     {
                         // Each option replaces only the dictionary size; every other encoder
                         // setting stays the same.
-                        properties[0] = (Int32)(65536);
+                        properties[0] = 65536;
                     }
                     if (compressionOption == CompressionOption.Maximum)
                     {
-                        properties[0] = (Int32)(16777216);
+                        properties[0] = 16777216;
                     }
                     if (compressionOption == CompressionOption.Normal)
                     {
-                        properties[0] = (Int32)(1048576);
+                        properties[0] = 1048576;
                     }
                     if (compressionOption == CompressionOption.SuperFast)
                     {
-                        properties[0] = (Int32)(256);
+                        properties[0] = 256;
                     }
 
                     // perform compression
@@ -320,33 +320,33 @@ namespace Evrelix
 
                     object[] properties =
 				    {
-					    (Int32)(1),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(2),
-					    (Int32)(273),
-					    ("bt2"),
-					    (false)
+					    1,
+					    0,
+					    0,
+					    0,
+					    2,
+					    273,
+					    "bt2",
+					    false
 				    };
 
                     // set dictionary size based on compression option
 
                     if (compressionOption == CompressionOption.Fast)
                     {
-                        properties[0] = (Int32)(65536);
+                        properties[0] = 65536;
                     }
                     if (compressionOption == CompressionOption.Maximum)
                     {
-                        properties[0] = (Int32)(16777216);
+                        properties[0] = 16777216;
                     }
                     if (compressionOption == CompressionOption.Normal)
                     {
-                        properties[0] = (Int32)(1048576);
+                        properties[0] = 1048576;
                     }
                     if (compressionOption == CompressionOption.SuperFast)
                     {
-                        properties[0] = (Int32)(256);
+                        properties[0] = 256;
                     }
 
                     // perform compression
@@ -448,33 +448,33 @@ namespace Evrelix
 
                     object[] properties =
 				    {
-					    (Int32)(1),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(0),
-					    (Int32)(2),
-					    (Int32)(273),
-					    ("bt2"),
-					    (false)
+					    1,
+					    0,
+					    0,
+					    0,
+					    2,
+					    273,
+					    "bt2",
+					    false
 				    };
 
                     // set dictionary size based on compression option
 
                     if (compressionOption == CompressionOption.Fast)
                     {
-                        properties[0] = (Int32)(65536);
+                        properties[0] = 65536;
                     }
                     if (compressionOption == CompressionOption.Maximum)
                     {
-                        properties[0] = (Int32)(16777216);
+                        properties[0] = 16777216;
                     }
                     if (compressionOption == CompressionOption.Normal)
                     {
-                        properties[0] = (Int32)(1048576);
+                        properties[0] = 1048576;
                     }
                     if (compressionOption == CompressionOption.SuperFast)
                     {
-                        properties[0] = (Int32)(256);
+                        properties[0] = 256;
                     }
 
                     // perform compression

@@ -1025,8 +1025,7 @@ namespace Evrelix
 					// The returned object reports PayPal's verdict through Success and Errors. A
 					// transport failure never reaches here, because the constructor throws on
 					// empty input first.
-					AddressVerifyResponse paymentResponse = new AddressVerifyResponse(response);
-					return paymentResponse;
+					return new AddressVerifyResponse(response);
 				}
 
 				/// <summary>
@@ -1056,8 +1055,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 
-					GetTransactionDetailsResponse paymentResponse = new GetTransactionDetailsResponse(response);
-					return paymentResponse;
+					return new GetTransactionDetailsResponse(response);
 				}
 
 				/// <summary>
@@ -1111,8 +1109,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 
-					MassPayResponse paymentResponse = new MassPayResponse(response);
-					return paymentResponse;
+					return new MassPayResponse(response);
 				}
 
 				/// <summary>
@@ -1157,8 +1154,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 
-					RefundTransactionResponse paymentResponse = new RefundTransactionResponse(response);
-					return paymentResponse;
+					return new RefundTransactionResponse(response);
 				}
 
 				/// <summary>
@@ -1246,8 +1242,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 
-					TransactionSearchResponse paymentResponse = new TransactionSearchResponse(response);
-					return paymentResponse;
+					return new TransactionSearchResponse(response);
 				}
 				
 				/// <summary>
@@ -3194,8 +3189,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 					
-					DoExpressCheckoutPaymentResponse paymentResponse = new DoExpressCheckoutPaymentResponse(response);
-					return paymentResponse;
+					return new DoExpressCheckoutPaymentResponse(response);
 				}
 
 				/// <summary>
@@ -3222,8 +3216,7 @@ namespace Evrelix
 					attributeList.Clear();
 					attributeList = null;
 					
-					GetExpressCheckoutDetailsResponse ecResponse = new GetExpressCheckoutDetailsResponse(response);
-					return ecResponse;
+					return new GetExpressCheckoutDetailsResponse(response);
 				}
 
 				/// <summary>
@@ -3373,8 +3366,7 @@ namespace Evrelix
 					
 					// An empty response from a failed call makes this constructor throw
 					// ArgumentException.
-					SetExpressCheckoutResponse paymentResponse = new SetExpressCheckoutResponse(response);
-					return paymentResponse;
+					return new SetExpressCheckoutResponse(response);
 				}
 
 				/// <summary>

@@ -736,10 +736,10 @@ namespace Evrelix
                 // ratio and score at its earlier value.
                 if (CharacterCount == 0 || SentenceCount == 0 || WordCount == 0 || VowelCount == 0) { return; }
 
-                CharactersPerWord = Decimal.Divide((decimal)CharacterCount, (decimal)WordCount);
-                ConsonantsPerVowel = Decimal.Divide((decimal)ConsonantCount, (decimal)VowelCount);
-                SyllablesPerWord = Decimal.Divide((decimal)SyllableCount, (decimal)WordCount);
-                WordsPerSentence = Decimal.Divide((decimal)WordCount, (decimal)SentenceCount);
+                CharactersPerWord = Decimal.Divide(CharacterCount, WordCount);
+                ConsonantsPerVowel = Decimal.Divide(ConsonantCount, VowelCount);
+                SyllablesPerWord = Decimal.Divide(SyllableCount, WordCount);
+                WordsPerSentence = Decimal.Divide(WordCount, SentenceCount);
 
                 ArrayList foundSingleWords = new ArrayList();
 
@@ -788,7 +788,7 @@ namespace Evrelix
                 ColemanLiauIndex = Decimal.Multiply(CharactersPerWord, 5.89M);
                 // This is sentences per word times 30, which equals sentences per 100 words times
                 // 0.3.
-                ColemanLiauIndex = Decimal.Subtract(ColemanLiauIndex, Decimal.Multiply(Decimal.Divide((decimal)SentenceCount, (decimal)WordCount), 30M));
+                ColemanLiauIndex = Decimal.Subtract(ColemanLiauIndex, Decimal.Multiply(Decimal.Divide(SentenceCount, WordCount), 30M));
                 ColemanLiauIndex = Decimal.Subtract(ColemanLiauIndex, 15.8M);
 
                 /*
@@ -843,14 +843,14 @@ namespace Evrelix
                  * Calculate the Gunning Fog index.
                  * http://en.wikipedia.org/wiki/Gunning_Fog_Index
                  */
-                GunningFogIndex = Decimal.Add(WordsPerSentence, Decimal.Multiply(Decimal.Divide(_smogComplexWords, (decimal)WordCount), 100M));
+                GunningFogIndex = Decimal.Add(WordsPerSentence, Decimal.Multiply(Decimal.Divide(_smogComplexWords, WordCount), 100M));
                 GunningFogIndex = Decimal.Multiply(GunningFogIndex, 0.4M);
 
                 /*
                  * Calculate the SMOG Index.
                  * http://en.wikipedia.org/wiki/SMOG
                  */
-                SMOGIndex = Decimal.Multiply(_smogComplexWords, Decimal.Divide(30M, (decimal)SentenceCount));
+                SMOGIndex = Decimal.Multiply(_smogComplexWords, Decimal.Divide(30M, SentenceCount));
                 // Decimal has no square root, so the value goes through double and is converted
                 // back.
                 SMOGIndex = (decimal)Math.Sqrt((double)SMOGIndex);

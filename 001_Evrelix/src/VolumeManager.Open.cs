@@ -150,10 +150,10 @@ namespace Evrelix {
 					private string _filename = string.Empty;
 					private string _filenameTemp = string.Empty;
 					internal Dictionary<string, FolderInfo> _folders = new Dictionary<string, FolderInfo>();
-					private string _generator = "Lib_Kymera";
+					private string _generator = _KymeraLibrary;
 					private Version _generatorVersion = _KymeraLibraryVersion;
 					private Security.FSCID _id = new Security.FSCID();
-					private string _library = "Lib_Kymera";
+					private string _library = _KymeraLibrary;
 					private Version _libraryVersion = _KymeraLibraryVersion;
 					private MethodStatusInfo _methodStatus = new MethodStatusInfo();
 					private ResourcePasswords _passwords = new ResourcePasswords();
@@ -234,11 +234,11 @@ namespace Evrelix {
 					/// <summary>Returns the packing ratio used to create the volume.</summary>
 					public decimal VolumePackingRatio { get { return Compression.CalculateCompressionRatio(_volumeBytes, _volumePackedBytes); } }
 					/// <summary>Returns the size of the volume payload.</summary>
-					public decimal VolumePayloadBytes { get { return (decimal)(_volumeBytes - _resourcesProcessedBytes + _resourcesBytes); } }
+					public decimal VolumePayloadBytes { get { return _volumeBytes - _resourcesProcessedBytes + _resourcesBytes; } }
 					/// <summary>Returns the compression ratio of the payload.</summary>
 					public decimal VolumePayloadPackingRatio { get { return Compression.CalculateCompressionRatio(_volumeBytes - _resourcesProcessedBytes + _resourcesBytes, _volumePackedBytes); } }
 					/// <summary>Returns the size of the volume skeleton.</summary>
-					public decimal VolumeSkeletonBytes { get { return (decimal)(_volumeBytes - _resourcesProcessedBytes); } }
+					public decimal VolumeSkeletonBytes { get { return _volumeBytes - _resourcesProcessedBytes; } }
 					#endregion
 
 

@@ -483,7 +483,7 @@ namespace Evrelix
                                 // unpacked or repacked.
                                 byte[] buffer = new byte[resource.Value.ProcessedLength];
 
-                                _fileStream.Seek((long)resource.Value.Offset, SeekOrigin.Begin);
+                                _fileStream.Seek(resource.Value.Offset, SeekOrigin.Begin);
                                 // The count returned by Read is not checked. The buffer is assumed
                                 // to be filled in one call.
                                 _fileStream.Read(buffer, 0, resource.Value.ProcessedLength);
@@ -581,7 +581,7 @@ namespace Evrelix
                             {
                                 byte[] buffer = new byte[resource.Value.ProcessedLength];
 
-                                _fileStream.Seek((long)resource.Value.Offset, SeekOrigin.Begin);
+                                _fileStream.Seek(resource.Value.Offset, SeekOrigin.Begin);
                                 _fileStream.Read(buffer, 0, resource.Value.ProcessedLength);
 
                                 writer.AddNextRawResource(resource.Value, buffer);
@@ -713,7 +713,7 @@ namespace Evrelix
                             {
                                 byte[] buffer = new byte[resource.Value.ProcessedLength];
 
-                                _fileStream.Seek((long)resource.Value.Offset, SeekOrigin.Begin);
+                                _fileStream.Seek(resource.Value.Offset, SeekOrigin.Begin);
                                 _fileStream.Read(buffer, 0, resource.Value.ProcessedLength);
 
                                 writer.AddNextRawResource(resource.Value, buffer);
@@ -1067,11 +1067,11 @@ namespace Evrelix
                     /// FormatType is const and has no setter, so Clear and Deserialize never change
                     /// it.
                     /// </summary>
-                    private const string _formatType = "Container.Multimedia";
+                    private const string _formatType = _KymeraFormatType;
 
                     private string _developer = "Torlelix";
                     private string _fileExtension = ".kxra";
-                    private string _mediaType = "application/x-kymera-volume+xml";
+                    private string _mediaType = _KymeraMediaType;
                     private string _magicNumber = "'FSKXRA' (0x46 0x53 0x4B 0x58 0x52 0x41)";
                     private string _name = "Kymera Extensible Resource Archive";
                     private string _rights = "Copyright (c) 2007-2009 Torlelix. \"Kymera\" is a trademark of Torlelix.";
@@ -1676,8 +1676,7 @@ namespace Evrelix
                     /// </returns>
                     public string[] GetGroups(bool sort)
                     {
-                        string[] temp = GetKeys(sort);
-                        return temp;
+                        return GetKeys(sort);
                     }
 
                     /// <summary>
@@ -1687,8 +1686,7 @@ namespace Evrelix
                     {
                         // Each element is one group's comma-joined Kiri string and is not split
                         // into single Kiris.
-                        string[] temp = GetValues();
-                        return temp;
+                        return GetValues();
                     }
 
                     /// <summary>
