@@ -30,8 +30,8 @@ namespace GalleryDownloader
         {
 this.buttonOK = new System.Windows.Forms.Button();
 this.buttonCancel = new System.Windows.Forms.Button();
-this.folderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog();
-this.tabPage2 = new System.Windows.Forms.TabPage();
+this.folderBrowserDialogLocalStorage = new System.Windows.Forms.FolderBrowserDialog();
+this.tabPageCrawling = new System.Windows.Forms.TabPage();
 this.numericUpDownRequestTimeout = new System.Windows.Forms.NumericUpDown();
 this.numericUpDownThrottleInterval = new System.Windows.Forms.NumericUpDown();
 this.numericUpDownThrottleFilesCount = new System.Windows.Forms.NumericUpDown();
@@ -51,7 +51,7 @@ this.labelMaximumCrawlDepth = new System.Windows.Forms.Label();
 this.labelUserAgent = new System.Windows.Forms.Label();
 this.labelRequestTimeout = new System.Windows.Forms.Label();
 this.checkBoxCrawlAllPages = new System.Windows.Forms.CheckBox();
-this.tabPage1 = new System.Windows.Forms.TabPage();
+this.tabPageDownloads = new System.Windows.Forms.TabPage();
 this.numericUpDownDownloadTimeout = new System.Windows.Forms.NumericUpDown();
 this.checkBoxShutdownOnCompletion = new System.Windows.Forms.CheckBox();
 this.checkBoxAutosaveUrls = new System.Windows.Forms.CheckBox();
@@ -66,8 +66,8 @@ this.labelLocalStorage = new System.Windows.Forms.Label();
 this.labelDownloadTimeout = new System.Windows.Forms.Label();
 this.labelDownloadIgnore = new System.Windows.Forms.Label();
 this.labelDownloadExtensions = new System.Windows.Forms.Label();
-this.tabControl1 = new System.Windows.Forms.TabControl();
-this.tabPage2.SuspendLayout();
+this.tabControlOptions = new System.Windows.Forms.TabControl();
+this.tabPageCrawling.SuspendLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownRequestTimeout)).BeginInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownThrottleInterval)).BeginInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownThrottleFilesCount)).BeginInit();
@@ -76,9 +76,9 @@ this.tabPage2.SuspendLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumFilesize)).BeginInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumCrawlHeight)).BeginInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumCrawlDepth)).BeginInit();
-this.tabPage1.SuspendLayout();
+this.tabPageDownloads.SuspendLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownDownloadTimeout)).BeginInit();
-this.tabControl1.SuspendLayout();
+this.tabControlOptions.SuspendLayout();
 this.SuspendLayout();
 // 
 // buttonOK
@@ -102,34 +102,34 @@ this.buttonCancel.TabIndex = 1;
 this.buttonCancel.Text = "Cancel";
 this.buttonCancel.UseVisualStyleBackColor = true;
 // 
-// tabPage2
+// tabPageCrawling
 // 
-this.tabPage2.Controls.Add(this.numericUpDownRequestTimeout);
-this.tabPage2.Controls.Add(this.numericUpDownThrottleInterval);
-this.tabPage2.Controls.Add(this.numericUpDownThrottleFilesCount);
-this.tabPage2.Controls.Add(this.numericUpDownThrottleBytes);
-this.tabPage2.Controls.Add(this.textBoxUserAgent);
-this.tabPage2.Controls.Add(this.labelThrottleInterval);
-this.tabPage2.Controls.Add(this.labelThrottleFilesCount);
-this.tabPage2.Controls.Add(this.labelThrottleBytes);
-this.tabPage2.Controls.Add(this.numericUpDownMinimumFilesize);
-this.tabPage2.Controls.Add(this.labelMinimumFilesize);
-this.tabPage2.Controls.Add(this.numericUpDownMaximumFilesize);
-this.tabPage2.Controls.Add(this.labelMaximumFilesize);
-this.tabPage2.Controls.Add(this.numericUpDownMaximumCrawlHeight);
-this.tabPage2.Controls.Add(this.labelMaximumCrawlHeight);
-this.tabPage2.Controls.Add(this.numericUpDownMaximumCrawlDepth);
-this.tabPage2.Controls.Add(this.labelMaximumCrawlDepth);
-this.tabPage2.Controls.Add(this.labelUserAgent);
-this.tabPage2.Controls.Add(this.labelRequestTimeout);
-this.tabPage2.Controls.Add(this.checkBoxCrawlAllPages);
-this.tabPage2.Location = new System.Drawing.Point(4, 22);
-this.tabPage2.Name = "tabPage2";
-this.tabPage2.Padding = new System.Windows.Forms.Padding(3);
-this.tabPage2.Size = new System.Drawing.Size(556, 307);
-this.tabPage2.TabIndex = 1;
-this.tabPage2.Text = "Crawling";
-this.tabPage2.UseVisualStyleBackColor = true;
+this.tabPageCrawling.Controls.Add(this.numericUpDownRequestTimeout);
+this.tabPageCrawling.Controls.Add(this.numericUpDownThrottleInterval);
+this.tabPageCrawling.Controls.Add(this.numericUpDownThrottleFilesCount);
+this.tabPageCrawling.Controls.Add(this.numericUpDownThrottleBytes);
+this.tabPageCrawling.Controls.Add(this.textBoxUserAgent);
+this.tabPageCrawling.Controls.Add(this.labelThrottleInterval);
+this.tabPageCrawling.Controls.Add(this.labelThrottleFilesCount);
+this.tabPageCrawling.Controls.Add(this.labelThrottleBytes);
+this.tabPageCrawling.Controls.Add(this.numericUpDownMinimumFilesize);
+this.tabPageCrawling.Controls.Add(this.labelMinimumFilesize);
+this.tabPageCrawling.Controls.Add(this.numericUpDownMaximumFilesize);
+this.tabPageCrawling.Controls.Add(this.labelMaximumFilesize);
+this.tabPageCrawling.Controls.Add(this.numericUpDownMaximumCrawlHeight);
+this.tabPageCrawling.Controls.Add(this.labelMaximumCrawlHeight);
+this.tabPageCrawling.Controls.Add(this.numericUpDownMaximumCrawlDepth);
+this.tabPageCrawling.Controls.Add(this.labelMaximumCrawlDepth);
+this.tabPageCrawling.Controls.Add(this.labelUserAgent);
+this.tabPageCrawling.Controls.Add(this.labelRequestTimeout);
+this.tabPageCrawling.Controls.Add(this.checkBoxCrawlAllPages);
+this.tabPageCrawling.Location = new System.Drawing.Point(4, 22);
+this.tabPageCrawling.Name = "tabPageCrawling";
+this.tabPageCrawling.Padding = new System.Windows.Forms.Padding(3);
+this.tabPageCrawling.Size = new System.Drawing.Size(556, 307);
+this.tabPageCrawling.TabIndex = 1;
+this.tabPageCrawling.Text = "Crawling";
+this.tabPageCrawling.UseVisualStyleBackColor = true;
 // 
 // numericUpDownRequestTimeout
 // 
@@ -360,29 +360,29 @@ this.checkBoxCrawlAllPages.TabIndex = 1;
 this.checkBoxCrawlAllPages.Text = "Crawl all pages regardless of their file extensions.";
 this.checkBoxCrawlAllPages.UseVisualStyleBackColor = true;
 // 
-// tabPage1
+// tabPageDownloads
 // 
-this.tabPage1.Controls.Add(this.numericUpDownDownloadTimeout);
-this.tabPage1.Controls.Add(this.checkBoxShutdownOnCompletion);
-this.tabPage1.Controls.Add(this.checkBoxAutosaveUrls);
-this.tabPage1.Controls.Add(this.labelDownloadPageExtensions);
-this.tabPage1.Controls.Add(this.textBoxPageExtensions);
-this.tabPage1.Controls.Add(this.textBoxLocalStorage);
-this.tabPage1.Controls.Add(this.textBoxDownloadIgnore);
-this.tabPage1.Controls.Add(this.textBoxDownloadExtensions);
-this.tabPage1.Controls.Add(this.checkBoxOverwriteIfExists);
-this.tabPage1.Controls.Add(this.buttonLocalStorage);
-this.tabPage1.Controls.Add(this.labelLocalStorage);
-this.tabPage1.Controls.Add(this.labelDownloadTimeout);
-this.tabPage1.Controls.Add(this.labelDownloadIgnore);
-this.tabPage1.Controls.Add(this.labelDownloadExtensions);
-this.tabPage1.Location = new System.Drawing.Point(4, 22);
-this.tabPage1.Name = "tabPage1";
-this.tabPage1.Padding = new System.Windows.Forms.Padding(3);
-this.tabPage1.Size = new System.Drawing.Size(556, 307);
-this.tabPage1.TabIndex = 0;
-this.tabPage1.Text = "Downloads";
-this.tabPage1.UseVisualStyleBackColor = true;
+this.tabPageDownloads.Controls.Add(this.numericUpDownDownloadTimeout);
+this.tabPageDownloads.Controls.Add(this.checkBoxShutdownOnCompletion);
+this.tabPageDownloads.Controls.Add(this.checkBoxAutosaveUrls);
+this.tabPageDownloads.Controls.Add(this.labelDownloadPageExtensions);
+this.tabPageDownloads.Controls.Add(this.textBoxPageExtensions);
+this.tabPageDownloads.Controls.Add(this.textBoxLocalStorage);
+this.tabPageDownloads.Controls.Add(this.textBoxDownloadIgnore);
+this.tabPageDownloads.Controls.Add(this.textBoxDownloadExtensions);
+this.tabPageDownloads.Controls.Add(this.checkBoxOverwriteIfExists);
+this.tabPageDownloads.Controls.Add(this.buttonLocalStorage);
+this.tabPageDownloads.Controls.Add(this.labelLocalStorage);
+this.tabPageDownloads.Controls.Add(this.labelDownloadTimeout);
+this.tabPageDownloads.Controls.Add(this.labelDownloadIgnore);
+this.tabPageDownloads.Controls.Add(this.labelDownloadExtensions);
+this.tabPageDownloads.Location = new System.Drawing.Point(4, 22);
+this.tabPageDownloads.Name = "tabPageDownloads";
+this.tabPageDownloads.Padding = new System.Windows.Forms.Padding(3);
+this.tabPageDownloads.Size = new System.Drawing.Size(556, 307);
+this.tabPageDownloads.TabIndex = 0;
+this.tabPageDownloads.Text = "Downloads";
+this.tabPageDownloads.UseVisualStyleBackColor = true;
 // 
 // numericUpDownDownloadTimeout
 // 
@@ -516,15 +516,15 @@ this.labelDownloadExtensions.TabIndex = 2;
 this.labelDownloadExtensions.Text = "Download file extensions: (seperate with \"|\").";
 this.labelDownloadExtensions.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 // 
-// tabControl1
+// tabControlOptions
 // 
-this.tabControl1.Controls.Add(this.tabPage1);
-this.tabControl1.Controls.Add(this.tabPage2);
-this.tabControl1.Location = new System.Drawing.Point(12, 12);
-this.tabControl1.Name = "tabControl1";
-this.tabControl1.SelectedIndex = 0;
-this.tabControl1.Size = new System.Drawing.Size(564, 333);
-this.tabControl1.TabIndex = 2;
+this.tabControlOptions.Controls.Add(this.tabPageDownloads);
+this.tabControlOptions.Controls.Add(this.tabPageCrawling);
+this.tabControlOptions.Location = new System.Drawing.Point(12, 12);
+this.tabControlOptions.Name = "tabControlOptions";
+this.tabControlOptions.SelectedIndex = 0;
+this.tabControlOptions.Size = new System.Drawing.Size(564, 333);
+this.tabControlOptions.TabIndex = 2;
 // 
 // OptionsDialog
 // 
@@ -532,7 +532,7 @@ this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 this.ClientSize = new System.Drawing.Size(588, 397);
 this.ControlBox = false;
-this.Controls.Add(this.tabControl1);
+this.Controls.Add(this.tabControlOptions);
 this.Controls.Add(this.buttonCancel);
 this.Controls.Add(this.buttonOK);
 this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -543,8 +543,8 @@ this.ShowIcon = false;
 this.ShowInTaskbar = false;
 this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 this.Text = "Options";
-this.tabPage2.ResumeLayout(false);
-this.tabPage2.PerformLayout();
+this.tabPageCrawling.ResumeLayout(false);
+this.tabPageCrawling.PerformLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownRequestTimeout)).EndInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownThrottleInterval)).EndInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownThrottleFilesCount)).EndInit();
@@ -553,10 +553,10 @@ this.tabPage2.PerformLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumFilesize)).EndInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumCrawlHeight)).EndInit();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownMaximumCrawlDepth)).EndInit();
-this.tabPage1.ResumeLayout(false);
-this.tabPage1.PerformLayout();
+this.tabPageDownloads.ResumeLayout(false);
+this.tabPageDownloads.PerformLayout();
 ((System.ComponentModel.ISupportInitialize)(this.numericUpDownDownloadTimeout)).EndInit();
-this.tabControl1.ResumeLayout(false);
+this.tabControlOptions.ResumeLayout(false);
 this.ResumeLayout(false);
         }
 
@@ -564,8 +564,8 @@ this.ResumeLayout(false);
 
         private System.Windows.Forms.Button buttonOK;
         private System.Windows.Forms.Button buttonCancel;
-        private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
-        private System.Windows.Forms.TabPage tabPage2;
+        private System.Windows.Forms.FolderBrowserDialog folderBrowserDialogLocalStorage;
+        private System.Windows.Forms.TabPage tabPageCrawling;
         private System.Windows.Forms.TextBox textBoxUserAgent;
         private System.Windows.Forms.Label labelThrottleInterval;
         private System.Windows.Forms.Label labelThrottleFilesCount;
@@ -581,7 +581,7 @@ this.ResumeLayout(false);
         private System.Windows.Forms.Label labelUserAgent;
         private System.Windows.Forms.Label labelRequestTimeout;
         private System.Windows.Forms.CheckBox checkBoxCrawlAllPages;
-        private System.Windows.Forms.TabPage tabPage1;
+        private System.Windows.Forms.TabPage tabPageDownloads;
         private System.Windows.Forms.CheckBox checkBoxShutdownOnCompletion;
         private System.Windows.Forms.CheckBox checkBoxAutosaveUrls;
         private System.Windows.Forms.Label labelDownloadPageExtensions;
@@ -595,7 +595,7 @@ this.ResumeLayout(false);
         private System.Windows.Forms.Label labelDownloadTimeout;
         private System.Windows.Forms.Label labelDownloadIgnore;
         private System.Windows.Forms.Label labelDownloadExtensions;
-        private System.Windows.Forms.TabControl tabControl1;
+        private System.Windows.Forms.TabControl tabControlOptions;
         private System.Windows.Forms.NumericUpDown numericUpDownThrottleInterval;
         private System.Windows.Forms.NumericUpDown numericUpDownThrottleFilesCount;
         private System.Windows.Forms.NumericUpDown numericUpDownThrottleBytes;

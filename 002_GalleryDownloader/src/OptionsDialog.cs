@@ -46,7 +46,7 @@ namespace GalleryDownloader
                     // divide by 1000 here; OK multiplies back (30000 ms shows as 30).
                     // NumericUpDown throws if a value lies outside its Minimum..Maximum, so stored
                     // options must fit each control's range (request timeout 10–180 s).
-                    this.numericUpDownDownloadTimeout.Value = (decimal)(this._options.DownloadTimeout / 1000);
+                    this.numericUpDownDownloadTimeout.Value = this._options.DownloadTimeout / 1000;
                     this.textBoxLocalStorage.Text = this._options.LocalStoragePath;
                     this.numericUpDownMaximumCrawlDepth.Value = this._options.MaximumCrawlDepth;
                     this.numericUpDownMaximumCrawlHeight.Value = this._options.MaximumCrawlHeight;
@@ -54,10 +54,10 @@ namespace GalleryDownloader
                     this.numericUpDownMinimumFilesize.Value = this._options.MinimumFileSize;
                     this.checkBoxOverwriteIfExists.Checked = this._options.OverwriteIfExists;
                     this.textBoxPageExtensions.Text = this._options.PageExtensions;
-                    this.numericUpDownRequestTimeout.Value = (decimal)(this._options.RequestTimeout / 1000);
+                    this.numericUpDownRequestTimeout.Value = this._options.RequestTimeout / 1000;
                     this.numericUpDownThrottleBytes.Value = this._options.ThrottleBytes;
                     this.numericUpDownThrottleFilesCount.Value = this._options.ThrottleFilesCount;
-                    this.numericUpDownThrottleInterval.Value = (decimal)(this._options.ThrottleInterval / 1000);
+                    this.numericUpDownThrottleInterval.Value = this._options.ThrottleInterval / 1000;
                     this.textBoxUserAgent.Text = this._options.UserAgent;
                     // These two flags come from application settings, not from
                     // DownloadOptionsInfo, and are written back separately on OK.
@@ -75,11 +75,11 @@ namespace GalleryDownloader
         private void buttonLocalStorage_Click (object sender, EventArgs e)
         {
             // Start browsing from the folder already entered.
-            this.folderBrowserDialog1.SelectedPath = this.textBoxLocalStorage.Text;
-            if (this.folderBrowserDialog1.ShowDialog () == DialogResult.OK)
+            this.folderBrowserDialogLocalStorage.SelectedPath = this.textBoxLocalStorage.Text;
+            if (this.folderBrowserDialogLocalStorage.ShowDialog () == DialogResult.OK)
             {
                 // A trailing backslash is appended so the path ends with a separator.
-                this.textBoxLocalStorage.Text = this.folderBrowserDialog1.SelectedPath + "\\";
+                this.textBoxLocalStorage.Text = this.folderBrowserDialogLocalStorage.SelectedPath + "\\";
             }
         }
 
