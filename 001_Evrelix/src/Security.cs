@@ -138,15 +138,8 @@ namespace Evrelix.Security
                 return false;
             }
 
-            for (int i = 0; i < data1.Length; i++)
-            {
-                if (data1[i] != data2[i])
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            // Collections.Equals compares the bytes; it refuses empty arrays, which are equal here.
+            return data1.Length == 0 || Collections.Equals(data1, data2);
         }
 
         private static byte[] Keyed(HashAlgorithm plain, HMAC keyed, byte[] data, byte[] key)
